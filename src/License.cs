@@ -22,7 +22,7 @@ namespace SEPAmacher
         string    version;         // Version der Lizenz
         int      maxMitgliedCount = 0; // max. Lastschriften pro Dokument
         string    licensedBIC;     // BIC der Bank Institution
-        string customizedCSS;     // Anzeige angepasst an die jeweilige Bank
+        string customizedCSS = "";     // Anzeige angepasst an die jeweilige Bank
         Features allowedFeatures;  // Enthält alle Flags welche in der aktuellen Lizenz zur verfügung stehen
 
 

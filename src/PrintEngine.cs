@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 using System.Net;
-using SEPAmacher.basics.dataDefinitions;
 using Microsoft.Win32;
 
 namespace SEPAmacher

@@ -96,6 +96,11 @@ namespace SEPAmacher
             return v.value;
         }
 
+        public override string ToString()
+        {
+            return value;
+        }
+
         public static implicit operator SEPABaseType(string val)
         {
             return new SEPABaseType(val);

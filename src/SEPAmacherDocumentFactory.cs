@@ -9,8 +9,8 @@ namespace SEPAmacher
 {
     public class SEPAmacherDocumentFactory
     {
-        const string PackageMainPath = @"content\sepam1.xml";
-        const string PackageHistoryPath = @"history\";
+        const string PackageMainPath = @"content/sepam1.xml";
+        const string PackageHistoryPath = @"history/";
 
         const string SEPAMRelationshipType = "http://www.talremex.net/SEPAmacher/sepam";
         const string SEPAHistoryRelationshipType = "http://www.talremex.net/SEPAmacher/history";
@@ -135,7 +135,7 @@ namespace SEPAmacher
                         // The target is relative to the main part in "content", so "../history"
                         // points to the history part created just above; the relationship type
                         // must match the one readDoc filters on.
-                        packagePartSignal1.CreateRelationship(new Uri(@"../history\" + documentPartName, UriKind.Relative), TargetMode.Internal, SEPAHistoryRelationshipType);
+                        packagePartSignal1.CreateRelationship(new Uri(@"../history/" + documentPartName, UriKind.Relative), TargetMode.Internal, SEPAHistoryRelationshipType);
                     }
                 }
             }
@@ -165,7 +165,7 @@ namespace SEPAmacher
             if (bld != null)
                 returnDoc.BIC = bld.BIC;
 
-            foreach (SEPAmacher.DTAus.Mitgliedsdaten md in dtadoc.Mitgliederliste)
+            foreach (DTAus.Mitgliedsdaten md in dtadoc.Mitgliederliste)
             {
                 SEPAmacher.Mitgliedsdaten mit = new SEPAmacher.Mitgliedsdaten();
                 mit.Name = md.Name;

@@ -7,7 +7,6 @@ using System.Net;
 using Microsoft.Win32;
 using System.Threading;
 using System.Linq;
-using SEPAmacher.Properties;
 using System.Diagnostics;
 
 namespace SEPAmacher
@@ -113,7 +112,7 @@ namespace SEPAmacher
 						{
 							string thisArg = arg.Trim().ToLower();
 							bool parcek = false;
-							if ((thisArg.Length > 0) && (thisArg.Substring(0,4) == "-pd:"))
+							if ((thisArg.Length > 3) && (thisArg.Substring(0,4) == "-pd:"))
 							{
 								pufaDatum = System.DateTime.Parse(thisArg.Substring(4));
 								parcek = true;

@@ -127,4 +127,40 @@ namespace Excel {
         [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void SaveAs([In] [Optional] [MarshalAs(UnmanagedType.Struct)] object Filename, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object FileFormat, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object Password, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object WriteResPassword, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object ReadOnlyRecommended, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object CreateBackup, [In] [Optional] [DefaultParameterValue(XlSaveAsAccessMode.xlNoChange)] XlSaveAsAccessMode AccessMode, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object ConflictResolution, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object AddToMru, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object TextCodepage, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object TextVisualLayout, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object Local);
     }
+
+    /// <summary>
+    /// The running Excel instance, created by CLSID in ExcelImporter. Declared as a dispatch
+    /// interface, so calls go by DispId and no vtable order has to be reproduced here.
+    /// </summary>
+    [Guid("000208D5-0000-0000-C000-000000000046")]
+    [TypeIdentifier()]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [System.Runtime.InteropServices.ComImportAttribute()]
+    public interface Application {
+        
+        [DispId(572)]
+        Workbooks Workbooks {
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+
+        [DispId(302)]
+        void Quit();
+    }
+
+    /// <summary>
+    /// The workbook returned by Workbooks.Open; Close and SaveAs are reached through _Workbook.
+    /// </summary>
+    [Guid("000208DA-0000-0000-C000-000000000046")]
+    [TypeIdentifier()]
+    [System.Runtime.InteropServices.ComImportAttribute()]
+    public interface Workbook : _Workbook {
+    }
+
+    [TypeIdentifier("00020813-0000-0000-c000-000000000046", "Excel.XlFileFormat")]
+    public enum XlFileFormat {
+        
+        // xlCSV
+        xlCSV = 6,
+    }
 }

@@ -10,9 +10,18 @@ namespace SEPAssistent
         {
             return true;
         }
+        /// <summary>
+        /// Leaves the assistant and lets the form do the act behind one of its action links.
+        /// </summary>
+        private static void formAction(String action)
+        {
+            SEPAmacher.SEPAmacherForm form = SEPAmacher.SEPAmacherForm.formSEPAmacher;
+            form.wb.ObjectForScripting = form;
+            form.wb.Navigate(new Uri(SEPAmacher.SEPAmacherForm.basePath + action + ".html"));
+        }
         public void acceptEULA()
         {
-            throw new Exception("not implemented");
+            formAction("ACCEPTCONDITIONS");
         }
         public bool browseNewProject()
         {
@@ -20,11 +29,11 @@ namespace SEPAssistent
         }
         public void browseDTAUSProject()
         {
-            throw new Exception("not implemented");
+            formAction("OPENDTAUS");
         }
         public void browseSEPAProject()
         {
-            throw new Exception("not implemented");
+            formAction("OPEN");
         }
         public void updateRecentFileList()
         {

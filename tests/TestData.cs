@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Xml;
+
+namespace SEPAmacher.Tests
+{
+    /// <summary>
+    /// Procedures, members and files the tests work on; settings live in the temporary home the
+    /// test command sets.
+    /// </summary>
+    static class TestData
+    {
+        public const string CreditorIBAN = "DE89370400440532013000";
+
+        public static string NewFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "sepamacher-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>
+        /// Settings as on a fresh installation, with the conditions accepted or not.
+        /// </summary>
+        public static SEPASettings FreshSettings(bool eula)
+        {
+            File.Delete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/SEPAmacher/settings.dat");
+            SEPAmacherForm.SEPASettings = SEPASettings.read();
+            if (eula)
+                SEPAmacherForm.SEPASettings.EULA = true;
+            return SEPAmacherForm.SEPASettings;
+        }
+
+        public static SEPAmacherMainDocument Procedure(string dir)
+        {
+            SEPAmacherMainDocument doc = new SEPAmacherMainDocument(true);
+            doc.docPath = Path.Combine(dir, "verein.sepam");
+            doc.Name = "Sportverein Musterstadt e.V.";
+            doc.CreditorID = "DE98ZZZ09999999999";
+            doc.IBAN = CreditorIBAN;
+            doc.BIC = "COBADEFFXXX";
+            doc.ausfuehrDatum = DateTime.Today.AddDays(5);
+            return doc;
+        }
+
+        public static Mitgliedsdaten Member(string name, string iban, string mandat, string betrag)
+        {
+            Mitgliedsdaten md = new Mitgliedsdaten();
+            md.Name = name;
+            md.Vorname = "Anna";
+            md.IBAN = iban;
+            md.BIC = "";
+            md.Mandat = mandat;
+            md.Mandatsdatum = "01.03.2013";
+            md.set(Mitgliedsdaten.FIELD.BETRAG, betrag);
+            md.Zweck = "Beitrag";
+            return md;
+        }
+
+        public static SEPAmacherMainDocument ProcedureWithMembers(string dir)
+        {
+            SEPAmacherMainDocument doc = Procedure(dir);
+            doc.addMitglied(Member("Meier", "DE02120300000000202051", "M-1", "12,50"));
+            doc.addMitglied(Member("Schulz", "DE02500105170137075030", "M-2", "30"));
+            doc.addMitglied(Member("Bauer", "DE02100500000054540402", "M-3", "7,25"));
+            return doc;
+        }
+
+        public static string WriteFile(string dir, string name, params string[] lines)
+        {
+            string path = Path.Combine(dir, name);
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        /// <summary>
+        /// A written SEPA file with its namespace manager ("p" is the document's namespace).
+        /// </summary>
+        public static XmlDocument ReadSEPAFile(string path, out XmlNamespaceManager ns)
+        {
+            XmlDocument xml = new XmlDocument();
+            xml.Load(path);
+            ns = new XmlNamespaceManager(xml.NameTable);
+            ns.AddNamespace("p", xml.DocumentElement.NamespaceURI);
+            return xml;
+        }
+    }
+}
