@@ -14,7 +14,8 @@ namespace SEPAmacher.Tests
 
         public static string NewFolder()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "sepamacher-test-" + Guid.NewGuid().ToString("N"));
+            // below the temporary home the test command sets
+            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
         }
