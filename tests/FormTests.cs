@@ -267,6 +267,29 @@ namespace SEPAmacher.Tests
         }
 
         [Fact]
+        public void HelpInfoAndDownloadPagesAreFilledAndTakeTheServersAnswer()
+        {
+            TestData.FreshSettings(true);
+            Start();
+            Go("hilfe.html");
+            Assert.Equal("", Element("NUTZUNGSBEDINGUNGEN").InnerHtml);
+            Assert.StartsWith("Die Nutzungsbedingungen wurden akzeptiert", Element("NUTZUNGSBEDINGUNGEN_VERWEIS").InnerText);
+
+            Go("download.html");
+            Assert.Equal("eval ('initPage(\"\")');", LastScript("initPage"));
+            Go("info.html");
+            Assert.Contains("info.License='SEPAmacher S';", LastScript("eval"));
+            Assert.Equal("eval ('initInfo()');", LastScript("initInfo"));
+
+            form.processServerResponse("<p>Neuigkeiten</p>", "2.0.0.0", "");
+            Assert.True(SEPAmacherForm.SEPASettings.ProcessedServerInfo);
+            Assert.Equal("eval ('updateInfoHint(\"Neue Version 2.0.0.0 verfügbar\")');", LastScript("updateInfoHint"));
+            Assert.Contains("info.ServerVersion='2.0.0.0';", LastScript("eval"));
+            // no licence came with the answer: the free one stays
+            Assert.Equal("eval ('updateLicenseHint(\"SEPAmacher S\")');", LastScript("updateLicenseHint"));
+        }
+
+        [Fact]
         public void TheAssistantAcceptsTheConditions()
         {
             TestData.FreshSettings(false);
