@@ -86,8 +86,7 @@ namespace SEPAmacher
                 return;
             if (backupManager == null)
                 backupManager = new BackupManager(this);
-            if (backupManager.needsSaving())
-                backupManager.beforeDocumentSaving();
+            backupManager.beforeDocumentSaving();
             SEPAmacherDocumentFactory.writeDoc(this);
             dirty = false;
 
