@@ -114,30 +114,7 @@ namespace Mono.WebKit
         }
 
         public INode FirstChild { get { return ChildElements.FirstOrDefault(); } }
-        public INode LastChild { get { return ChildElements.LastOrDefault(); } }
         public string LocalName { get { return node.Name; } }
-
-        public INode Next
-        {
-            get
-            {
-                HtmlNode next = node.NextSibling;
-                while (next != null && next.NodeType != HtmlNodeType.Element)
-                    next = next.NextSibling;
-                return (next == null) ? null : Page.Wrap(next);
-            }
-        }
-
-        public INode Previous
-        {
-            get
-            {
-                HtmlNode previous = node.PreviousSibling;
-                while (previous != null && previous.NodeType != HtmlNodeType.Element)
-                    previous = previous.PreviousSibling;
-                return (previous == null) ? null : Page.Wrap(previous);
-            }
-        }
 
         public NodeType Type { get { return (node.NodeType == HtmlNodeType.Document) ? NodeType.Document : NodeType.Element; } }
 
@@ -159,6 +136,9 @@ namespace Mono.WebKit
                 .Select(Page.Wrap));
         }
 
+        public INode LastChild { get { throw new NotSupportedException(); } }
+        public INode Next { get { throw new NotSupportedException(); } }
+        public INode Previous { get { throw new NotSupportedException(); } }
         public IAttributeCollection Attributes { get { throw new NotSupportedException(); } }
         public INodeList ChildNodes { get { throw new NotSupportedException(); } }
         public string Value { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
