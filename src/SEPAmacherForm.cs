@@ -80,7 +80,7 @@ namespace SEPAmacher
 
 			string startpage = "start.html";
 			if( !SEPASettings.EULA )
-				startpage = "Nutzungsbedingungen.html";
+				startpage = "nutzungsbedingungen.html";
 
 			if (!System.IO.File.Exists(basePath+startpage))
 				basePath = System.Windows.Forms.Application.StartupPath + "..\\GUI\\";

@@ -76,6 +76,9 @@ namespace SEPAmacher.Tests
             Start();
             Assert.Equal("Nutzungsbedingungen", form.wb.DocumentTitle);
             Assert.Equal("nutzungsbedingungen.html", Element("navTabelle").GetAttribute("href"));
+            // the header links lead back to the conditions
+            form.wb.Navigate(new Uri(form.wb.Url, Element("navTabelle").GetAttribute("href")));
+            Assert.Equal("Nutzungsbedingungen", form.wb.DocumentTitle);
 
             Go("ACCEPTCONDITIONS.html");
             Assert.True(SEPAmacherForm.SEPASettings.EULA);
