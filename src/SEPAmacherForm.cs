@@ -110,9 +110,9 @@ namespace SEPAmacher
 
 						foreach (string arg in args)
 						{
-							string thisArg = arg.Trim().ToLower();
+							string thisArg = arg.Trim();
 							bool parcek = false;
-							if ((thisArg.Length > 3) && (thisArg.Substring(0,4) == "-pd:"))
+							if ((thisArg.Length > 3) && (thisArg.Substring(0,4).ToLower() == "-pd:"))
 							{
 								pufaDatum = System.DateTime.Parse(thisArg.Substring(4));
 								parcek = true;
@@ -123,7 +123,7 @@ namespace SEPAmacher
 								FileInfo finfo = new FileInfo(thisArg); 
 								if (finfo.Exists)
 								{
-									string extension = finfo.Extension;
+									string extension = finfo.Extension.ToLower();
 									if (extension == ".sepam")
 									{
 										sepampath = thisArg;

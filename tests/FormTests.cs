@@ -106,6 +106,24 @@ namespace SEPAmacher.Tests
         }
 
         [Fact]
+        public void TheBatchCommandLineOpensTheProcedureUnderTheFreeLicence()
+        {
+            TestData.FreshSettings(true);
+            string folder = Directory.CreateDirectory(Path.Combine(dir, "Verein")).FullName;
+            SEPAmacherMainDocument doc = TestData.ProcedureWithMembers(folder);
+            doc.saveSmart();
+            string csv = TestData.WriteFile(folder, "Mitglieder.csv", "Name;IBAN;Mandat;Mandatsdatum;Betrag", "Lang;DE02120300000000202051;M-7;01.03.2013;5");
+            Start(doc.docPath, csv, "-PD:18.12.2026");
+
+            Assert.True(form.run);
+            Assert.Equal("Auftraggeber", form.wb.DocumentTitle);
+            Assert.Equal(doc.ID, form.doc.ID);
+            // the free licence runs no batch
+            Assert.False(File.Exists(Path.ChangeExtension(csv, "xml")));
+            Assert.False(File.Exists(Path.ChangeExtension(csv, "html")));
+        }
+
+        [Fact]
         public void TheCreditorPageTakesAndChecksTheInput()
         {
             TestData.FreshSettings(true);
