@@ -630,7 +630,7 @@ namespace SEPAmacher
 
 		public void showMessageBox(string innerHtml, string position = "")
 		{
-			object[] messageBoxParameters = {innerHtml,position,null};
+			object[] messageBoxParameters = {innerHtml,position,""};
 			wb.Document.InvokeScript("showDialog", messageBoxParameters);
 		}
 
@@ -1156,7 +1156,7 @@ options +
 								tMode,
 								ibanLaender,
 								doc.CategoryPurpose.ToString(),
-								null
+								""
 			};
 			wb.Document.InvokeScript("init",eval2);
 		}

@@ -221,6 +221,22 @@ namespace SEPAmacher.Tests
 
             row.Children[0].RaiseEvent("onclick");
             Assert.Contains("Meier, Anna", LastScript("showRecord"));
+            // the page's selects are filled with the procedure's settings
+            Assert.StartsWith("eval ('init(True,\"Lastschrift\",\"Erstlastschrift\",\"3.0\",", LastScript("init"));
+        }
+
+        [Fact]
+        public void NoFileIsWrittenWhenNoMemberIsDue()
+        {
+            TestData.FreshSettings(true);
+            Start(SavedProcedure().docPath);
+            File.Delete(Path.Combine(desktop, "SEPA.xml"));
+            // a final debit, and no member has its last date on the execution date
+            form.doc.ausfuehrArt = ELastSchriftType.Letztlastschrift;
+            Go("CREATESEPARECORDDESKTOP.html");
+
+            Assert.False(File.Exists(Path.Combine(desktop, "SEPA.xml")));
+            Assert.Contains("Es wurde keine Datei erzeugt", LastScript("showDialog"));
         }
 
         [Fact]
@@ -234,6 +250,8 @@ namespace SEPAmacher.Tests
             // restoring keeps the current file as a backup too, named by the second
             System.Threading.Thread.Sleep(1100);
 
+            form.showBackups(form.doc.ID);
+            Assert.Contains("window.external.loadBackup(\"" + form.doc.ID + "\",\"" + backups.DT2FileName(backups.backups.Single()) + "\")", LastScript("showDialog"));
             form.loadBackup(form.doc.ID, backups.DT2FileName(backups.backups.Single()));
             Assert.Equal("Sportverein Musterstadt e.V.", form.doc.Name);
             Assert.Equal("Auftraggeber", form.wb.DocumentTitle);
