@@ -518,7 +518,6 @@ namespace SEPAmacher
             Sender.InnerHtml = this.deleteImageHTML(newStatus);
 
             Commands.Manager.doIt(this.doc, new CmdPrepareDelete(index));
-            this.doc.saveSmart();
         }
 
         private void onEnableButtonHit(object sender, EventArgs e)

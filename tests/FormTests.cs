@@ -190,6 +190,36 @@ namespace SEPAmacher.Tests
         }
 
         [Fact]
+        public void TheDeleteButtonMarksAMemberUntilAnotherPageIsOpened()
+        {
+            TestData.FreshSettings(true);
+            SEPAmacherMainDocument doc = TestData.Procedure(dir);
+            foreach (string name in new[] { "Albers", "Brandt", "Claussen" })
+                doc.addMitglied(TestData.Member(name, "DE02120300000000202051", "M-" + name, "10"));
+            doc.saveSmart();
+            Start(doc.docPath);
+            Go("tabelle.html");
+            Func<string, HtmlElement> deleteButton = id => Element(id).GetElementsByTagName("button").Cast<HtmlElement>().First(b => b.Name == "delete");
+
+            deleteButton("0").RaiseEvent("onclick");
+            Assert.Equal(3, form.doc.getMitgliedsCount());
+            Assert.True(form.doc.getMitgliedAt(0).Deleted);
+            Assert.Contains("Eintrag beibehalten", deleteButton("0").InnerHtml);
+            deleteButton("0").RaiseEvent("onclick");
+            Assert.False(form.doc.getMitgliedAt(0).Deleted);
+            deleteButton("0").RaiseEvent("onclick");
+            deleteButton("1").RaiseEvent("onclick");
+            Assert.Equal(new[] { true, true, false }, form.doc.Mitglieder.Select(m => m.Deleted));
+
+            Go("start.html");
+            Assert.Equal("Claussen", form.doc.Mitglieder.Single().Name);
+            form.doc.saveIfDirty(false);
+            SEPAmacherMainDocument saved;
+            SEPAmacherDocumentFactory.readDocSafe(doc.docPath, out saved);
+            Assert.Equal("Claussen", saved.Mitglieder.Single().Name);
+        }
+
+        [Fact]
         public void TheTableIsPrinted()
         {
             TestData.FreshSettings(true);
