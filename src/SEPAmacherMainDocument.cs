@@ -375,6 +375,7 @@ namespace SEPAmacher
             if (columns.Count == 0)
                 throw new Exception("Die Tabelle enthält in der ersten Zeile keine bekannten Spaltenüberschriften (z.B. Name, IBAN, Betrag).");
 
+            List<Mitgliedsdaten> before = new List<Mitgliedsdaten>(Mitglieder);
             if (replace)
                 while (Mitglieder.Count > 0)
                     RemoveMitgliedAt(Mitglieder.Count - 1);
@@ -400,6 +401,16 @@ namespace SEPAmacher
                 addMitglied(md);
                 if (!importAllRecords && !md.isValidSEPA(isUeberweisungsMode(), this))
                     RemoveMitgliedAt(Mitglieder.Count - 1);
+            }
+
+            // Mehr Einträge, als die Lizenz einem Verfahren erlaubt, werden nicht übernommen: das Verfahren bleibt, wie es war.
+            int maxCount = SEPAmacherForm.SEPASettings.getLicense().MaxMitgliedCount;
+            if (Mitglieder.Count > maxCount)
+            {
+                while (Mitglieder.Count > 0)
+                    RemoveMitgliedAt(Mitglieder.Count - 1);
+                before.ForEach(addMitglied);
+                throw new Exception("Die Tabelle enthält mehr Einträge, als Ihre Lizenz in einem Verfahren erlaubt (höchstens " + maxCount + ").");
             }
             lastCSVSource = path;
             dirty = true;

@@ -80,6 +80,31 @@ namespace SEPAmacher.Tests
         }
 
         [Fact]
+        public void ImportStaysWithinTheLicencesMemberLimit()
+        {
+            // the free licence: at most 10 members a procedure
+            SEPAmacherMainDocument doc = TestData.ProcedureWithMembers(dir);
+            Exception ex = Assert.Throws<Exception>(() => doc.importSource(null, TestData.MemberList(dir, "zwoelf.csv", 12), true));
+            Assert.Contains("höchstens 10", ex.Message);
+            Assert.Equal(new[] { "Meier", "Schulz", "Bauer" }, doc.Mitglieder.Select(m => m.Name));
+            Assert.Equal("", doc.getImportSourceName());
+
+            // "ersetzen" counts only the rows taken, appending the members already there too
+            doc.importSource(null, TestData.MemberList(dir, "acht.csv", 8), true);
+            doc.importSource(null, TestData.MemberList(dir, "zwei.csv", 2), false);
+            Assert.Equal(10, doc.getMitgliedsCount());
+            Assert.Throws<Exception>(() => doc.importSource(null, TestData.MemberList(dir, "eins.csv", 1), false));
+            Assert.Equal(10, doc.getMitgliedsCount());
+
+            // rows left out as invalid do not count
+            string csv = TestData.MemberList(dir, "ungueltig.csv", 10);
+            File.AppendAllLines(csv, new[] { "Falsch;;DE00123;;M-11;01.03.2013;10;Beitrag", "Falsch;;DE00124;;M-12;01.03.2013;10;Beitrag" });
+            doc.importAllRecords = false;
+            doc.importSource(null, csv, true);
+            Assert.Equal(10, doc.getMitgliedsCount());
+        }
+
+        [Fact]
         public void BankCodeAndAccountColumnsBecomeAnIBAN()
         {
             string csv = TestData.WriteFile(dir, "alt.csv", "Nachname,BLZ,Kontonummer,Betrag", "Meier,37040044,532013000,10");

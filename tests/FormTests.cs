@@ -220,6 +220,36 @@ namespace SEPAmacher.Tests
         }
 
         [Fact]
+        public void TheTablePageRefusesAnImportPastTheLicencesLimit()
+        {
+            TestData.FreshSettings(true);
+            Start(SavedProcedure().docPath);
+            form.doc.importSource(null, TestData.MemberList(dir, "liste.csv", 8), true);
+            Go("tabelle.html");
+            TestData.MemberList(dir, "liste.csv", 12);
+
+            string shown = null;
+            using (Timer closer = new Timer { Interval = 50 })
+            {
+                // closes the message box the import's error opens
+                closer.Tick += (sender, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+                    {
+                        shown = box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                        box.Close();
+                    }
+                };
+                closer.Start();
+                Go("REPEATIMPORTCSV.html");
+            }
+            Assert.Equal("Laden der Quelltabelle fehlgeschlagen: Die Tabelle enthält mehr Einträge, als Ihre Lizenz in einem Verfahren erlaubt (höchstens 10).", shown);
+            Assert.Equal(8, form.doc.getMitgliedsCount());
+            // header, eight members, the row to add one
+            Assert.Equal(10, Element("data-edit-table-container").GetElementsByTagName("tr").Count);
+        }
+
+        [Fact]
         public void TheTableIsPrinted()
         {
             TestData.FreshSettings(true);

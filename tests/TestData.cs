@@ -75,6 +75,18 @@ namespace SEPAmacher.Tests
         }
 
         /// <summary>
+        /// A member list of valid rows, as the table page imports it.
+        /// </summary>
+        public static string MemberList(string dir, string name, int rows)
+        {
+            string[] lines = new string[rows + 1];
+            lines[0] = "Name;Vorname;IBAN;BIC;Mandatsreferenz;Mandatsdatum;Betrag;Verwendungszweck";
+            for (int i = 1; i <= rows; i++)
+                lines[i] = "Mitglied " + i + ";Anna;DE02120300000000202051;;M-" + i + ";01.03.2013;10;Beitrag";
+            return WriteFile(dir, name, lines);
+        }
+
+        /// <summary>
         /// A written SEPA file with its namespace manager ("p" is the document's namespace).
         /// </summary>
         public static XmlDocument ReadSEPAFile(string path, out XmlNamespaceManager ns)
