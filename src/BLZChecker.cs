@@ -210,9 +210,8 @@ namespace SEPAmacher
             try
             {
                 String path = Path.GetDirectoryName(Application.ExecutablePath) + Path.DirectorySeparatorChar + "blz.txt";
-                // The stream is never closed here.
-                FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
                 BLZFileData bdf = new BLZFileData();
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 while (bdf.Read(fs))
                 {
                     BLZData bd = new BLZData(bdf);

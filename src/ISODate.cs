@@ -114,8 +114,8 @@ namespace SEPAmacher
                 else if (r5.IsMatch(value))
                 {
                     string[] split = value.Split(new Char[] { '/' });
-                    d = int.Parse(split[0]);
-                    m = int.Parse(split[1]);
+                    m = int.Parse(split[0]);
+                    d = int.Parse(split[1]);
                     y = int.Parse(split[2]);
 
                     if (y < 50)
@@ -141,7 +141,8 @@ namespace SEPAmacher
         public ISODate(string value)
         {
             int iy = 0, im = 0, id = 0;
-            if (isValidDate(value, out iy, out im, out id))
+            // isValidDate prüft nur die Form; ein Datum wie der 31.02. bekommt den Standardwert
+            if (isValidDate(value, out iy, out im, out id) && iy >= 1 && im >= 1 && im <= 12 && id >= 1 && id <= DateTime.DaysInMonth(iy, im))
             {
                 this.value = string.Format("{0:D4}-{1:D2}-{2:D2}", iy, im, id);
             }

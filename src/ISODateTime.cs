@@ -20,7 +20,7 @@ namespace SEPAmacher
         //
         public void setNow()
         {
-            DateTime tmp = new DateTime(DateTime.Now.Ticks);
+            DateTime tmp = new DateTime(DateTime.UtcNow.Ticks);
             this.value = string.Format("{0:s}Z", tmp);
         }
 

@@ -306,9 +306,9 @@ namespace SEPAmacher
                     }
 
                     val = val.Replace(".", ","); //im deutschen Sprachraum wird Dezimalkomma gebraucht
-                    // Keeps only the leading digits and at most two decimals, so "12,345" becomes
-                    // 12,34 and text with no leading digits becomes empty.
-                    val = Regex.Match(val, @"[0-9]*(,[0-9]{0,2})?").Value; //entferne alles was nach einem zuvielen Dezimaltrennzeichen kommt
+                    // Keeps only the leading digits (after spaces and currency signs) and at most two
+                    // decimals, so "12,345" becomes 12,34 and text with no leading digits becomes empty.
+                    val = Regex.Match(val, @"^[\s\p{Sc}]*([0-9]*(,[0-9]{0,2})?)").Groups[1].Value; //entferne alles was nach einem zuvielen Dezimaltrennzeichen kommt
 
                     NumberStyles style = NumberStyles.AllowDecimalPoint;
                     CultureInfo culture = CultureInfo.CreateSpecificCulture("de-DE"); //the culture for decimal comma
@@ -319,9 +319,7 @@ namespace SEPAmacher
                     {
                         d = 0;
                     }
-                    // Double multiplication can leave a fraction such as 1.15*100 giving
-                    // 114.99999999999999, whose string then fails the integer check.
-                    Betrag = ((double)(d * 100)).ToString();
+                    Betrag = Math.Round(d * 100).ToString();
                     break;
                 default:
                     break;
@@ -345,7 +343,7 @@ namespace SEPAmacher
 
                 return tmp/100;
             }
-            set { Betrag = ((double)(value * 100)).ToString();}
+            set { Betrag = Math.Round(value * 100).ToString();}
         }
 
         /// <summary>
@@ -575,9 +573,9 @@ namespace SEPAmacher
 
             DateTime tmp = new DateTime();
 
-            // The format check alone does not prove a real date; TryParse uses the current
-            // culture.
-            return DateTime.TryParse(Mandatsdatum, out tmp);
+            // The format check alone does not prove a real date; the stored date is day first, so it
+            // is read as a German date whatever the culture.
+            return DateTime.TryParse(Mandatsdatum, CultureInfo.GetCultureInfo("de-DE"), DateTimeStyles.None, out tmp);
         }
 
         /// <summary>
@@ -595,7 +593,7 @@ namespace SEPAmacher
 
             DateTime tmp = new DateTime();
 
-            return DateTime.TryParse(DatumErstLastschrift, out tmp);
+            return DateTime.TryParse(DatumErstLastschrift, CultureInfo.GetCultureInfo("de-DE"), DateTimeStyles.None, out tmp);
         }
 
 
@@ -614,7 +612,7 @@ namespace SEPAmacher
 
             DateTime tmp = new DateTime();
 
-            return DateTime.TryParse(DatumLetztLastschrift, out tmp);
+            return DateTime.TryParse(DatumLetztLastschrift, CultureInfo.GetCultureInfo("de-DE"), DateTimeStyles.None, out tmp);
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace SEPAmacher
         // Überprüft, ob der Inhalt gültig ist.
         public virtual bool isValid()
         { 
-            return Regex.IsMatch(value, "^([A-Za-z0-9]|[üöäÜÖÄéèçÇß&\\*$%:\\?,\\-\\s\\(+\\.\\)/']){1,"+maxLength()+"}$"); 
+            return Regex.IsMatch(value, "^([A-Za-z0-9]|[üöäÜÖÄéèçÇß&\\*$%:\\?,\\-\\s\\(+\\.\\)/']){1,"+(maxLength() >= 0 ? maxLength().ToString() : "")+"}$"); 
         }
 
 
@@ -61,7 +61,7 @@ namespace SEPAmacher
                                 .Replace("é", "e")
                                 .Replace("è", "e")
                                 .Replace("ç", "c")
-                                .Replace("Ç", "c")
+                                .Replace("Ç", "C")
                                 .ToString();
 
 

@@ -96,8 +96,10 @@ namespace SEPAmacher
       if (!IsWellFormed(iban))
         return string.Empty;
 
-      // Assumes the German layout with a ten-digit account number at position 12; a well-formed
-      // IBAN shorter than 22 characters throws here.
+      if (iban.Length < 22)
+        return string.Empty;
+
+      // Assumes the German layout with a ten-digit account number at position 12.
       return iban.Substring(12, 10);
     }
 

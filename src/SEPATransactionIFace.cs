@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Text.RegularExpressions;
@@ -49,8 +50,8 @@ namespace SEPAmacher
 
     public static implicit operator double(InstructedAmount v)
     {
-      // Parsed with the current culture, which must match the format that Double2String produced.
-      return double.Parse(v.value);
+      // Parsed with the dot that Double2String writes, whatever the current culture.
+      return double.Parse(v.value, CultureInfo.InvariantCulture);
     }
   }
 
@@ -130,9 +131,10 @@ namespace SEPAmacher
       s += ((int)(ccode[1] - 'A') + 10).ToString();
       s += "00";
 
-      // Parsed as a single number, so a long identifier that yields more digits than decimal can
-      // hold throws here.
-      decimal d = decimal.Parse(s);
+      // Reduced digit by digit, so a long identifier does not exceed the range of decimal.
+      decimal d = 0;
+      foreach (char c in s)
+        d = (d * 10 + (c - '0')) % 97;
       d = 98 - d % 97;
       int realsum;
       if (!int.TryParse(v.Substring(2, 2), out realsum))

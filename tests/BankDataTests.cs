@@ -32,6 +32,8 @@ namespace SEPAmacher.Tests
         {
             Assert.Equal("DE89370400440532013000", Mitgliedsdaten.ConvertBLZKTO2IBAN("37040044", "532013000"));
             Assert.Equal("", Mitgliedsdaten.ConvertBLZKTO2IBAN("3704004X", "532013000"));
+            Assert.Equal("0532013000", IBAN2007Identifier.GetKTO("DE89370400440532013000"));
+            Assert.Equal("", IBAN2007Identifier.GetKTO("BE68539007547034"));
         }
 
         [Fact]

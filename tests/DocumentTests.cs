@@ -245,6 +245,27 @@ namespace SEPAmacher.Tests
             Assert.Equal(new[] { "Schulz", "Meier", "Bauer" }, doc.Mitglieder.Select(m => m.Name));
             doc.sortByMandatsDatum(false);
             Assert.Equal(new[] { "Schulz", "Meier", "Bauer" }, doc.Mitglieder.Select(m => m.Name));
+
+            // an impossible date is no date and sorts first
+            doc.getMitgliedAt(2).Mandatsdatum = "31.02.2013";
+            doc.sortByMandatsDatum(false);
+            Assert.Equal(new[] { "Bauer", "Schulz", "Meier" }, doc.Mitglieder.Select(m => m.Name));
+            Assert.False(doc.getMitgliedAt(0).isValidMandatsdatum());
+        }
+
+        [Fact]
+        public void DatesAndAmountsAreTakenAsTyped()
+        {
+            Mitgliedsdaten md = TestData.Member("Meier", "DE02120300000000202051", "M-1", " 12,50 €");
+            Assert.Equal("1250", md.Betrag);
+            md.set(Mitgliedsdaten.FIELD.BETRAG, "€12");
+            Assert.Equal("1200", md.Betrag);
+
+            // slashes put the month first, whether the year has two digits or four
+            md.set(Mitgliedsdaten.FIELD.MANDATSDATUM, "03/15/2013");
+            Assert.Equal("15.03.2013", md.Mandatsdatum);
+            md.set(Mitgliedsdaten.FIELD.MANDATSDATUM, "03/15/13");
+            Assert.Equal("15.03.2013", md.Mandatsdatum);
         }
 
         [Fact]
@@ -365,6 +386,8 @@ namespace SEPAmacher.Tests
             SEPAmacherMainDocument doc = TestData.Procedure(dir);
             Assert.True(doc.isValidCreditor());
             doc.CreditorID = "DE99ZZZ09999999999";
+            Assert.False(doc.isValidCreditorID());
+            doc.CreditorID = "DE98ZZZABCDEFGHIJKLMNOPQRSTUVWXYZAB";
             Assert.False(doc.isValidCreditorID());
             Assert.False(doc.isValidCreditor());
             Assert.True(doc.isValidDebitor());
