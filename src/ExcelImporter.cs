@@ -108,7 +108,20 @@ namespace SEPAmacher
                 throw new System.Exception("Fehler bei der Erzeugung des Excel-Objekts");
             }
             // Opens read-only with links never updated, so the source workbook is not changed.
-            Workbook book = app.Workbooks.Open(srcFile, XlUpdateLinks.xlUpdateLinksNever, true, 5, "", "", true, XlPlatform.xlWindows, "\t", false, false, 0, false, false, XlCorruptLoad.xlNormalLoad);
+            Workbook book = null;
+            try
+            {
+                book = app.Workbooks.Open(srcFile, XlUpdateLinks.xlUpdateLinksNever, true, 5, "", "", true, XlPlatform.xlWindows, "\t", false, false, 0, false, false, XlCorruptLoad.xlNormalLoad);
+            }
+            finally
+            {
+                // Excel ohne geöffnete Tabelle wieder beenden, sonst läuft der unsichtbare Prozess weiter
+                if (book == null)
+                {
+                    app.Quit();
+                    Marshal.ReleaseComObject(app);
+                }
+            }
 
             if (book == null)
             {

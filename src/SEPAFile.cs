@@ -48,9 +48,10 @@ namespace SEPAmacher
         }
 
         /// <summary>
-        /// Serializes with the concrete order type so its own XML layout is used.
+        /// Serializes with the concrete order type so its own XML layout is used; false when the
+        /// file could not be written.
         /// </summary>
-        public void save(String path)
+        public bool save(String path)
         {
             if (this.sammelAuftrag == null)
             {
@@ -70,8 +71,9 @@ namespace SEPAmacher
             }
             catch (Exception)
             {
-                // ignore
+                return false;
             }
+            return true;
         } // end save
     }
 }

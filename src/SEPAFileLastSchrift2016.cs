@@ -90,8 +90,10 @@ namespace SEPAmacher
                         else if (ausfuehrArt == ELastSchriftType.Letztlastschrift)
                         {
                             DateTime lastDate = new ISODate(md.DatumLetztLastschrift);
-                            // Final debit only when the last date equals the collection date.
-                            includeThis = lastDate.Date == pii.requestedCollectionDate.Date;
+                            DateTime firstDate = new ISODate(md.DatumErstLastschrift);
+                            // Final debit only when the last date equals the collection date and
+                            // the member was not first debited on that date.
+                            includeThis = lastDate.Date == pii.requestedCollectionDate.Date && firstDate.Date != pii.requestedCollectionDate.Date;
                         }
                         else if (ausfuehrArt == ELastSchriftType.Folgelastschrift)
                         {

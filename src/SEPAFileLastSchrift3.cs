@@ -96,9 +96,10 @@ namespace SEPAmacher
                         else if (ausfuehrArt == ELastSchriftType.Letztlastschrift)
                         {
                             DateTime lastDate = new ISODate(md.DatumLetztLastschrift);
+                            DateTime firstDate = new ISODate(md.DatumErstLastschrift);
                             // Final debit only when the stored last date equals the collection
-                            // date exactly.
-                            includeThis = lastDate.Date == pii.requestedCollectionDate.Date;
+                            // date exactly, and not for a member first debited on that date.
+                            includeThis = lastDate.Date == pii.requestedCollectionDate.Date && firstDate.Date != pii.requestedCollectionDate.Date;
                         }
                         else if (ausfuehrArt == ELastSchriftType.Folgelastschrift)
                         {

@@ -78,8 +78,9 @@ namespace SEPAmacher
                         else if (ausfuehrArt == ELastSchriftType.Letztlastschrift)
                         {
                             DateTime lastDate = new ISODate(md.DatumLetztLastschrift);
-                            // Final only on an exact date match.
-                            includeThis = lastDate.Date == pii.requestedCollectionDate.Date;
+                            DateTime firstDate = new ISODate(md.DatumErstLastschrift);
+                            // Final only on an exact date match, and not on the first debit's date.
+                            includeThis = lastDate.Date == pii.requestedCollectionDate.Date && firstDate.Date != pii.requestedCollectionDate.Date;
                         }
                         else if (ausfuehrArt == ELastSchriftType.Folgelastschrift)
                         {

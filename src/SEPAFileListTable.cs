@@ -151,7 +151,8 @@ namespace SEPAmacher
             int id = int.Parse(buttonElem.Parent.Parent.GetAttribute("name"));
             String selectedFile = System.Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             selectedFile = selectedFile + "\\SEPA.xml";
-            doc.SEPAFileList[id].save(selectedFile);
+            if (!doc.SEPAFileList[id].save(selectedFile))
+                mainForm.showMessageBox("<p>Es wurde keine Datei erzeugt!</p>");
         }
 
         private void onSaveBegleiterButtonHit(Object sender, EventArgs e)

@@ -496,9 +496,9 @@ namespace SEPAmacher
                         + "</td><td>" + WebUtility.HtmlEncode(ti.DbtrAcct.Identification.IBAN) + "</td><td>" + WebUtility.HtmlEncode(ti.DbtrAgt.FinInstnId.BIC)
                         + "</td><td>" + WebUtility.HtmlEncode(amount) + "</td><td>" + WebUtility.HtmlEncode(ti.RmtInf.Unstructured) + "</td></tr>");
                 }
-                // This closes the table opened for the current group, inside the loop over groups.
-                writer.WriteLine("</table></div>");
+                writer.WriteLine("</table>");
             }
+            writer.WriteLine("</div>");
         }
     }
 

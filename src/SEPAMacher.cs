@@ -51,7 +51,8 @@ namespace SEPAmacher
       XmlDocument document = new XmlDocument();
       try
       {
-        document.Load(XmlReader.Create(XML, settings));
+        using (XmlReader reader = XmlReader.Create(XML, settings))
+          document.Load(reader);
         
       }
       catch (System.Xml.Schema.XmlSchemaValidationException ex)

@@ -626,18 +626,17 @@ namespace SEPAmacher
 
     public class CreditTransferTransactionInformation2016
     {
-        /// <summary>
-        /// No initializer here: the creditor agent stays null until a non-empty BIC is set, and
-        /// XmlSerializer writes no element for a null field. It is declared first, so when present
-        /// it is written before PmtId.
-        /// </summary>
-        [XmlElement("CdtrAgt")]
-        public BranchAndFinancialInstitutionIdentificationSEPA1 CdtrAgt;
-
         [XmlElement("PmtId")]
         public PaymentIdentification PmtId = new PaymentIdentification();
         [XmlElement("Amt")]
         public Amount Amt = new Amount();
+        /// <summary>
+        /// No initializer here: the creditor agent stays null until a non-empty BIC is set, and
+        /// XmlSerializer writes no element for a null field. When present it is written after Amt,
+        /// where the schema puts it.
+        /// </summary>
+        [XmlElement("CdtrAgt")]
+        public BranchAndFinancialInstitutionIdentificationSEPA1 CdtrAgt;
         [XmlElement("Cdtr")]
         public Creditor Cdtr = new Creditor();
         [XmlElement("CdtrAcct")]

@@ -102,11 +102,12 @@ namespace SEPAmacher
             try
             {
                 string path = doc.docPath;
-                // The file is deleted first, so the package is always rebuilt from scratch and no
-                // stale history parts remain; the PartExists check below then never finds a part.
-                System.IO.File.Delete(path);
+                // The package is rebuilt from scratch in a new file beside the document, which
+                // replaces the document only once it is written completely; the PartExists check
+                // below then never finds a part.
+                System.IO.File.Delete(path + ".tmp");
                 Uri partUriSignal = PackUriHelper.CreatePartUri(new Uri(PackageMainPath, UriKind.Relative));
-                using (Package package = Package.Open(path, System.IO.FileMode.OpenOrCreate))
+                using (Package package = Package.Open(path + ".tmp", System.IO.FileMode.OpenOrCreate))
                 {
                     if (package.PartExists(partUriSignal))
                     {
@@ -138,14 +139,15 @@ namespace SEPAmacher
                         packagePartSignal1.CreateRelationship(new Uri(@"../history/" + documentPartName, UriKind.Relative), TargetMode.Internal, SEPAHistoryRelationshipType);
                     }
                 }
+                System.IO.File.Delete(path);
+                System.IO.File.Move(path + ".tmp", path);
             }
             catch (Exception ex)
             {
                 var exmesg = ex.Message;
                 MessageBox.Show(ex.Message);
+                return false;
             }
-            // Returns true even when saving failed with an exception; false only means there was
-            // no path.
             return true;
         }
 
@@ -179,17 +181,16 @@ namespace SEPAmacher
 
                 returnDoc.addMitglied(mit);
             }
-            // Swaps "dtam" for "sepam" anywhere after the first character, so saving an imported
-            // file writes a new .sepam file beside the legacy file, e.g. "club.dtam" becomes
-            // "club.sepam".
-            path = Regex.Replace(path, @"(?<=.)dtam", "sepam");
+            // Swaps the ending "dtam" for "sepam", so saving an imported file writes a new .sepam
+            // file beside the legacy file, e.g. "club.dtam" becomes "club.sepam".
+            path = Regex.Replace(path, @"(?<=.)dtam$", "sepam");
             returnDoc.docPath = path;
             return returnDoc;
         }
 
         /// <summary>
         /// Returns 1 when a legacy file was imported and 2 otherwise, including after a failure, in
-        /// which case sepadoc may be null or partly read.
+        /// which case sepadoc is null.
         /// </summary>
         public static int readDocSafe(string path, out SEPAmacherMainDocument sepadoc)
         {
@@ -228,6 +229,7 @@ namespace SEPAmacher
             {
                 var exmesg = ex.Message;
                 MessageBox.Show(ex.Message);
+                sepadoc = null;
             }
             return 2;
         }

@@ -87,7 +87,8 @@ namespace SEPAmacher
             if (backupManager == null)
                 backupManager = new BackupManager(this);
             backupManager.beforeDocumentSaving();
-            SEPAmacherDocumentFactory.writeDoc(this);
+            if (!SEPAmacherDocumentFactory.writeDoc(this))
+                return;
             dirty = false;
 
             // vollständige Auftraggeberdaten werden zur Auswahl in anderen Verfahren gemerkt
@@ -503,7 +504,8 @@ namespace SEPAmacher
             if (file.sammelAuftrag == null || int.Parse(file.sammelAuftrag.getTransactionCount()) == 0)
                 return false;
 
-            file.save(path);
+            if (!file.save(path))
+                return false;
             SEPAFileList.Add(file);
             SEPACreationCounter++;
             dirty = true;

@@ -205,9 +205,7 @@ namespace SEPAmacher
 
         public override void writeLogFile(TextWriter writer, SEPAFile file)
         {
-            // Throws when no block exists, before the empty-file check further down is reached. So
-            // the header section requires at least one block.
-            PaymentInstructionInformationLastschrift2016 pil = GetPmntInstructionInfo(0);
+            PaymentInstructionInformationLastschrift2016 pil = GetPmntInstructionInfoCount() > 0 ? GetPmntInstructionInfo(0) : new PaymentInstructionInformationLastschrift2016();
 
             writer.WriteLine("<h1>SEPA-Datei Übersicht</h1>");
             writer.WriteLine("<div class='accordion'><table class='sepa-head'><tr><td>Erstellungsdatum:</td><td>"
@@ -274,10 +272,9 @@ namespace SEPAmacher
                         + WebUtility.HtmlEncode((string)dti.DbtrAgt.FinInstnId.BIC) + "</td><td>" + WebUtility.HtmlEncode(amount) 
                         + "</td><td>" + WebUtility.HtmlEncode((string)dti.RmtInf.Unstructured) + "</td></tr>");
                 }
-                // Closes the one accordion div opened before the loop, yet it runs once per block.
-                // With several blocks the extra closing tags appear in the output.
-                writer.WriteLine("</table></div>"); // End accordion
+                writer.WriteLine("</table>");
             }
+            writer.WriteLine("</div>"); // End accordion
 
         }
 

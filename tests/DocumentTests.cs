@@ -54,6 +54,18 @@ namespace SEPAmacher.Tests
         }
 
         [Fact]
+        public void AFailedSaveLeavesTheChangesToBeSaved()
+        {
+            // the procedure's folder is gone for now, as on a stick that was pulled
+            SEPAmacherMainDocument doc = TestData.ProcedureWithMembers(Path.Combine(dir, "Stick"));
+            Assert.NotNull(TestData.ShownMessage(doc.saveSmart));
+
+            Directory.CreateDirectory(Path.Combine(dir, "Stick"));
+            doc.saveIfDirty(false);
+            Assert.True(File.Exists(doc.docPath));
+        }
+
+        [Fact]
         public void MemberListIsImportedAppendedReplacedAndImportedAgain()
         {
             string csv = TestData.WriteFile(dir, "mitglieder.csv",
@@ -290,6 +302,7 @@ namespace SEPAmacher.Tests
         {
             SEPAmacherMainDocument doc = TestData.ProcedureWithMembers(dir);
             doc.getMitgliedAt(2).Enabled = false;
+            doc.getMitgliedAt(0).BIC = "BYLADEM1001";
             doc.TransactionType = transfer ? "UEBERWEISUNG" : SEPAmacherMainDocument.LASTSCHRIFT;
             doc.SEPAFileVersion = version;
             string path = Path.Combine(dir, "sepa.xml");
@@ -302,6 +315,8 @@ namespace SEPAmacher.Tests
             Assert.Equal("42.50", xml.SelectSingleNode("//p:GrpHdr/p:CtrlSum", ns).InnerText);
             if (!transfer)
                 Assert.Equal("FRST", xml.SelectSingleNode("//p:PmtTpInf/p:SeqTp", ns).InnerText);
+            else
+                Assert.Equal("CdtrAgt", xml.SelectSingleNode("//p:CdtTrfTxInf/p:Amt", ns).NextSibling.LocalName);
             Assert.Equal(2, doc.SEPACreationCounter);
             Assert.Equal(1, doc.sepaCount);
         }
@@ -317,6 +332,11 @@ namespace SEPAmacher.Tests
             // a first debit stores its date, so the member takes part in recurring debits later on
             Assert.True(doc.createSEPARecord(path));
             Assert.Equal(collection, doc.getMitgliedAt(0).DatumErstLastschrift);
+            // a member first debited on that date is not debited there again as the last time
+            doc.getMitgliedAt(0).DatumLetztLastschrift = collection;
+            doc.ausfuehrArt = ELastSchriftType.Letztlastschrift;
+            Assert.False(doc.createSEPARecord(path));
+            doc.getMitgliedAt(0).DatumLetztLastschrift = "";
 
             doc.ausfuehrDatum = doc.ausfuehrDatum.AddMonths(1);
             doc.getMitgliedAt(2).DatumLetztLastschrift = doc.ausfuehrDatum.ToShortDateString();
@@ -358,6 +378,11 @@ namespace SEPAmacher.Tests
             Assert.False(File.Exists(path));
             Assert.Equal(0, doc.sepaCount);
             Assert.Equal(1, doc.SEPACreationCounter);
+
+            // nor when the file cannot be written
+            doc.ausfuehrArt = ELastSchriftType.Erstlastschrift;
+            Assert.False(doc.createSEPARecord(Path.Combine(dir, "fehlt", "sepa.xml")));
+            Assert.Equal(0, doc.sepaCount);
         }
 
         [Fact]

@@ -228,21 +228,7 @@ namespace SEPAmacher.Tests
             Go("tabelle.html");
             TestData.MemberList(dir, "liste.csv", 12);
 
-            string shown = null;
-            using (Timer closer = new Timer { Interval = 50 })
-            {
-                // closes the message box the import's error opens
-                closer.Tick += (sender, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
-                    {
-                        shown = box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
-                        box.Close();
-                    }
-                };
-                closer.Start();
-                Go("REPEATIMPORTCSV.html");
-            }
+            string shown = TestData.ShownMessage(() => Go("REPEATIMPORTCSV.html"));
             Assert.Equal("Laden der Quelltabelle fehlgeschlagen: Die Tabelle enthält mehr Einträge, als Ihre Lizenz in einem Verfahren erlaubt (höchstens 10).", shown);
             Assert.Equal(8, form.doc.getMitgliedsCount());
             // header, eight members, the row to add one
@@ -281,6 +267,10 @@ namespace SEPAmacher.Tests
 
             row.Children[0].RaiseEvent("onclick");
             Assert.Contains("Meier, Anna", LastScript("showRecord"));
+            // saved once more, to a desktop that is not there
+            Directory.Delete(desktop, true);
+            row.GetElementsByTagName("button").Cast<HtmlElement>().Single(b => b.Name == "save").RaiseEvent("onclick");
+            Assert.Contains("Es wurde keine Datei erzeugt", LastScript("showDialog"));
             // the page's selects are filled with the procedure's settings
             Assert.StartsWith("eval ('init(True,\"Lastschrift\",\"Erstlastschrift\",\"3.0\",", LastScript("init"));
         }
@@ -341,6 +331,11 @@ namespace SEPAmacher.Tests
             Assert.Equal("COBADEFFXXX", converted.BIC);
             Assert.Equal("DE02120300000000202051", converted.getMitgliedAt(0).IBAN);
             Assert.Equal("BYLADEM1001", converted.getMitgliedAt(0).BIC);
+
+            // a cut-off file is not converted into an empty procedure
+            File.WriteAllText(path, File.ReadAllText(path).Substring(0, 200));
+            Assert.NotNull(TestData.ShownMessage(() => SEPAmacherDocumentFactory.readDocSafe(path, out converted)));
+            Assert.Null(converted);
         }
 
         [Fact]

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Xml;
 
 namespace SEPAmacher.Tests
@@ -84,6 +87,30 @@ namespace SEPAmacher.Tests
             for (int i = 1; i <= rows; i++)
                 lines[i] = "Mitglied " + i + ";Anna;DE02120300000000202051;;M-" + i + ";01.03.2013;10;Beitrag";
             return WriteFile(dir, name, lines);
+        }
+
+        /// <summary>
+        /// Runs the action and closes the message boxes it opens: the last one's title and text, or
+        /// null.
+        /// </summary>
+        public static string ShownMessage(Action action)
+        {
+            string shown = null;
+            FieldInfo text = typeof(MessageBox).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm").GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            using (Timer closer = new Timer { Interval = 50 })
+            {
+                closer.Tick += (sender, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => text.DeclaringType.IsInstanceOfType(f)).ToList())
+                    {
+                        shown = box.Text + ": " + text.GetValue(box);
+                        box.Close();
+                    }
+                };
+                closer.Start();
+                action();
+            }
+            return shown;
         }
 
         /// <summary>

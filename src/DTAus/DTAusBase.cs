@@ -188,9 +188,7 @@ namespace DTAus
             return y.Name.CompareTo(x.Name);
         }
         /// <summary>
-        /// Returns null only when the file is not a serializable DTAUSDocument1. On any exception
-        /// the passed-in doc is returned with docPath already set to path, so callers cannot tell a
-        /// failed read from an empty document.
+        /// Returns null when the file is not a serializable DTAUSDocument1 or cannot be read.
         /// </summary>
         public static DTAUSDocument1 readDoc(String path, DTAUSDocument1 doc)
         {
@@ -211,6 +209,7 @@ namespace DTAus
             catch (Exception e)
             {
                 String s = e.Message;
+                doc = null;
             }
             finally
             {
