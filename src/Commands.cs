@@ -23,12 +23,12 @@ namespace SEPAmacher
     {
         public static Commands Manager;
         /// <summary>
-        /// index starts at 0 while the list is empty, so the first doIt puts it at 1, past the
-        /// command just added; with one command, undo then does nothing.
+        /// index points at the latest command done, so it starts at -1 while the list is empty.
         /// </summary>
         public Commands()
         {
             commands = new List<Cmd>();
+            index = -1;
         }
         public void doIt(SEPAmacherMainDocument doc, Cmd cmd)
         {

@@ -158,10 +158,9 @@ namespace SEPAmacher
             // 1 and 51 give 2. Page indices run from 0 to maxPage - 1.
             int maxPage = (this.filteredDataCount + rowsPerPage - 1) / rowsPerPage;
 
-            // This clamps to maxPage rather than maxPage - 1, so a stale page index can land one
-            // page past the data. That page shows only the empty add row.
-            if (tmpdp > maxPage)
-                tmpdp = maxPage;
+            // A stale page index is clamped to the last page (page 0 when there is no data).
+            if (tmpdp > maxPage - 1)
+                tmpdp = Math.Max(maxPage - 1, 0);
 
             // evaluate number of pages needed
             if (rowsPerPage * (maxPage) < this.filteredDataCount)
@@ -173,17 +172,16 @@ namespace SEPAmacher
 
             // Create buttonrow
             html = "<div id='DATATABLE_BUTTONROW'>";
+            // The Mandat view exists only for this transaction type. In any other mode a
+            // remembered Mandat view falls back to Auftrag before the buttons are made.
+            if (this.doc.TransactionType != "LASTSCHRIFT_EINZUGSERMAECHTIGUNG" && this.dataTableViewMode == VIEWMODE.VIEW_MANDATINFO)
+                this.dataTableViewMode = VIEWMODE.VIEW_AUFTRAGINFO;  // make sure to switch away from mandatview if not in direct debit mode
             html += "<div>";
             html += "<button class='viewmode " + (this.dataTableViewMode == VIEWMODE.VIEW_AUFTRAGINFO ? "viewmodeact" : "") + "' name='VIEWMODE' viewmode='" + ((int)VIEWMODE.VIEW_AUFTRAGINFO) + "'>Auftrag</button>";
 
             html += "<button class='viewmode " + (this.dataTableViewMode == VIEWMODE.VIEW_KTOINFO ? "viewmodeact" : "") + "' name='VIEWMODE' viewmode='" + ((int)VIEWMODE.VIEW_KTOINFO) + "'>Bankverbindung</button>";
-            // The Mandat view exists only for this transaction type. In any other mode a
-            // remembered Mandat view falls back to Auftrag, after the Mandat button has already
-            // been left out.
             if (this.doc.TransactionType == "LASTSCHRIFT_EINZUGSERMAECHTIGUNG")
                 html += "<button class='viewmode " + (this.dataTableViewMode == VIEWMODE.VIEW_MANDATINFO ? "viewmodeact" : "") + "' name='VIEWMODE' viewmode='" + ((int)VIEWMODE.VIEW_MANDATINFO) + "'>Mandat</button>";
-            else if(this.dataTableViewMode == VIEWMODE.VIEW_MANDATINFO)
-                this.dataTableViewMode = VIEWMODE.VIEW_AUFTRAGINFO;  // make sure to switch away from mandatview if not in direct debit mode
             html += "</div>";
             if (maxPage > 1)
             {
@@ -218,11 +216,10 @@ namespace SEPAmacher
                 // filter
                 if (this.filter == "all" || (this.filter == "valid" && current.isValidSEPA(this.doc.isUeberweisungsMode(), this.doc)) || (this.filter == "invalid" && !current.isValidSEPA(this.doc.isUeberweisungsMode(), this.doc)))
                 {
-                    // The row id is the document index i, while the counter is only used for the
-                    // even/odd stripe. The stripe can drift when the filter skips rows, because
-                    // the counter is derived from i and not from j.
+                    // The row id is the document index i, while the counter, the row's position
+                    // on the page, is only used for the even/odd stripe.
                     if (j >= firstDataIndex)
-                        html += this.getTableRow(i, i - firstDataIndex);
+                        html += this.getTableRow(i, j - firstDataIndex);
                     ++j;
                 }
             }
@@ -620,6 +617,8 @@ namespace SEPAmacher
                 case "BETRAG":
                     valid = daten.isValidBetrag();
                     content = daten.StringBetragInEuro;
+                    if (valid)
+                        title = "";
                     break;
             }
 

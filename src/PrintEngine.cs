@@ -88,6 +88,11 @@ namespace SEPAmacher
                 // printing.
                 exc.ToString();
             }
+            finally
+            {
+                if (pageSetupKey != null)
+                    pageSetupKey.Close();
+            }
 
             ((WebBrowser)sender).ShowPrintPreviewDialog();
             ((WebBrowser)sender).Dispose();

@@ -76,7 +76,7 @@ namespace SEPAmacher
             basePath = Application.StartupPath + @"\GUI\";
             // SEPAmacher-Schlüssel ../GUI/SEPAmacher...exe
             if (!File.Exists(basePath + startFile)) {
-                basePath = Application.StartupPath + @"..\GUI\";
+                basePath = Application.StartupPath + @"\..\GUI\";
             }
             // SEPAmacher-Schlüssel ../GUI/SEPAmacher...exe
             if (!File.Exists(basePath + startFile)) {
@@ -649,12 +649,19 @@ namespace SEPAmacher
 			SEPASettings.removeDefaultValue(int.Parse((String)index));
 		}
 
+		/// <summary>
+		/// A value for a string in JSON: backslashes and double quotes escaped.
+		/// </summary>
+		private static String jsonText(String value) {
+			return (value ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"");
+		}
+
 		public String getDefaultApplicantList(Object hint) {
 			System.Collections.Generic.List<DefaultValue> defaultValues = SEPAmacher.SEPASettings.getDefaultValueByApplicantHint((String)hint);
 			String s = "[";
 			String f = "";
 			foreach (DefaultValue v in defaultValues) {
-				s += f + "{ \"index\": \"" + v.index + "\", \"applicant\": \"" + v.Applicant + "\", \"bic\": \"" + v.BIC + "\", \"iban\": \"" + v.IBAN + "\", \"creditorID\": \"" + v.CreditorID + "\"}";
+				s += f + "{ \"index\": \"" + v.index + "\", \"applicant\": \"" + jsonText(v.Applicant) + "\", \"bic\": \"" + jsonText(v.BIC) + "\", \"iban\": \"" + jsonText(v.IBAN) + "\", \"creditorID\": \"" + jsonText(v.CreditorID) + "\"}";
 				f = ", ";
 			}
 			s += "]";
@@ -782,13 +789,21 @@ namespace SEPAmacher
 			}
         }
 
+        /// <summary>
+        /// A value for a string between apostrophes in a script: backslashes and apostrophes escaped.
+        /// </summary>
+        private static String scriptText(String value)
+        {
+            return (value ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
+        }
+
         private void updateInfoPage()
         {
             SEPASettings.ServerLoginResponse = SEPASettings.ServerLoginResponse.Replace("\\\"","&quot;");
             wb.Document.InvokeScript("eval", new object[] {
-                    "info.InstalledVersion='" + SEPAmacher.SEPASettings.InstalledVersion + "';info.License='" + SEPAmacher.SEPASettings.getLicense().getFamiliarName() + "';info.LicenseShortName='" + SEPAmacher.SEPASettings.getLicense().getShortName() + "';info.LicensedBIC='" + SEPAmacher.SEPASettings.getLicense().LicensedBIC + "';info.LicenseDescription='" + SEPAmacher.SEPASettings.getLicense().getLicenseDescription() + "';info.Connected=" + (SEPAmacher.SEPASettings.ProcessedServerInfo ? "true" : "false") + ";info.ServerVersion='" + SEPAmacher.SEPASettings.serverVersion + "';" +
-                    "info.Title='" + SEPAmacher.SEPASettings.Title + "';info.FirstName='" + SEPAmacher.SEPASettings.FirstName + "';info.LastName='" + SEPAmacher.SEPASettings.LastName + "';info.Institution='" + SEPAmacher.SEPASettings.Institution + "';info.AssociatedBIC='" + SEPAmacher.SEPASettings.AssociatedBIC + "';info.Email='" + SEPAmacher.SEPASettings.Email  + "';info.Street='" + SEPAmacher.SEPASettings.Street  + "';info.PLZ='" + SEPAmacher.SEPASettings.PLZ  + "';info.City='" + SEPAmacher.SEPASettings.City  + "';info.LoggedIn=" + (SEPAmacher.SEPASettings.LoggedIn ? "true" : "false") + "; " +
-                    (SEPAmacher.SEPASettings.ServerLoginResponse.Length > 0 ? "var __srvresponse = JSON.parse('" + SEPAmacher.SEPASettings.ServerLoginResponse + "');" +
+                    "info.InstalledVersion='" + scriptText(SEPAmacher.SEPASettings.InstalledVersion) + "';info.License='" + scriptText(SEPAmacher.SEPASettings.getLicense().getFamiliarName()) + "';info.LicenseShortName='" + scriptText(SEPAmacher.SEPASettings.getLicense().getShortName()) + "';info.LicensedBIC='" + scriptText(SEPAmacher.SEPASettings.getLicense().LicensedBIC) + "';info.LicenseDescription='" + scriptText(SEPAmacher.SEPASettings.getLicense().getLicenseDescription()) + "';info.Connected=" + (SEPAmacher.SEPASettings.ProcessedServerInfo ? "true" : "false") + ";info.ServerVersion='" + scriptText(SEPAmacher.SEPASettings.serverVersion) + "';" +
+                    "info.Title='" + scriptText(SEPAmacher.SEPASettings.Title) + "';info.FirstName='" + scriptText(SEPAmacher.SEPASettings.FirstName) + "';info.LastName='" + scriptText(SEPAmacher.SEPASettings.LastName) + "';info.Institution='" + scriptText(SEPAmacher.SEPASettings.Institution) + "';info.AssociatedBIC='" + scriptText(SEPAmacher.SEPASettings.AssociatedBIC) + "';info.Email='" + scriptText(SEPAmacher.SEPASettings.Email) + "';info.Street='" + scriptText(SEPAmacher.SEPASettings.Street) + "';info.PLZ='" + scriptText(SEPAmacher.SEPASettings.PLZ) + "';info.City='" + scriptText(SEPAmacher.SEPASettings.City) + "';info.LoggedIn=" + (SEPAmacher.SEPASettings.LoggedIn ? "true" : "false") + "; " +
+                    (SEPAmacher.SEPASettings.ServerLoginResponse.Length > 0 ? "var __srvresponse = JSON.parse('" + scriptText(SEPAmacher.SEPASettings.ServerLoginResponse) + "');" +
                     "info.Licenses = __srvresponse.Licenses;" +
                     "info.RequestedLicenses = __srvresponse.RequestedLicenses;" : "")+
                     "info.InstitutionValidated=" + (SEPAmacher.SEPASettings.InstitutionValidated ? "true" : "false") + ";" 
@@ -800,7 +815,7 @@ namespace SEPAmacher
         private void updateDownloadPage()
         {
             wb.Document.InvokeScript("eval", new object[]{
-                "info.InstalledVersion='" + SEPAmacher.SEPASettings.InstalledVersion + "';info.License='" + SEPAmacher.SEPASettings.getLicense().getFamiliarName() + "';info.Connected=" + (SEPAmacher.SEPASettings.ProcessedServerInfo ? "true" : "false") + ";info.ServerVersion='" + SEPAmacher.SEPASettings.serverVersion + "';"
+                "info.InstalledVersion='" + scriptText(SEPAmacher.SEPASettings.InstalledVersion) + "';info.License='" + scriptText(SEPAmacher.SEPASettings.getLicense().getFamiliarName()) + "';info.Connected=" + (SEPAmacher.SEPASettings.ProcessedServerInfo ? "true" : "false") + ";info.ServerVersion='" + scriptText(SEPAmacher.SEPASettings.serverVersion) + "';"
                 });
             wb.Document.InvokeScript("initPage", new object[] { SEPAmacher.SEPASettings.serverNews });
         }
@@ -824,6 +839,7 @@ namespace SEPAmacher
 
 		private void updateAuftraggeberPage() {
             HtmlElement auftrag = this.wb.Document.GetElementById("Name");
+            auftrag.DetachEventHandler("onchange", new EventHandler(auftragNameChanged));
             auftrag.AttachEventHandler("onchange", new EventHandler(auftragNameChanged));
             auftrag.SetAttribute("value", this.doc.Name);
             HtmlElement inner = auftrag.Parent.GetElementsByTagName("DIV")[0];
@@ -845,6 +861,7 @@ namespace SEPAmacher
 			// displayfriendly IBAN
 			auftrag = this.wb.Document.GetElementById("IBAN");
 			auftrag.SetAttribute("value", IBAN2007Identifier.DisplayFriendlyIBAN(this.doc.IBAN));
+			auftrag.DetachEventHandler("onchange", new EventHandler(auftragIBANChanged));
 			auftrag.AttachEventHandler("onchange", new EventHandler(auftragIBANChanged));
 			inner = auftrag.Parent.GetElementsByTagName("DIV")[0];
 			if (ibanValid) {
@@ -900,6 +917,7 @@ namespace SEPAmacher
             }
 			auftrag = this.wb.Document.GetElementById("BIC");
 			auftrag.SetAttribute("value", this.doc.BIC);
+			auftrag.DetachEventHandler("onchange", new EventHandler(auftragBICChanged));
 			auftrag.AttachEventHandler("onchange", new EventHandler(auftragBICChanged));
 			inner = auftrag.Parent.GetElementsByTagName("DIV")[0];
 			if (bicValid) {
@@ -930,6 +948,7 @@ namespace SEPAmacher
 			}
 			auftrag = this.wb.Document.GetElementById("CreditorID");
 			auftrag.SetAttribute("value", this.doc.CreditorID);
+			auftrag.DetachEventHandler("onchange", new EventHandler(auftragCreditorIDChanged));
 			auftrag.AttachEventHandler("onchange", new EventHandler(auftragCreditorIDChanged));
 			inner = auftrag.Parent.GetElementsByTagName("DIV")[0];
 			if (doc.isValidCreditorID()) {
@@ -1134,7 +1153,7 @@ namespace SEPAmacher
                 if (url.Contains("?"))
                 {
                     url = url.Substring(url.IndexOf("?")+1);
-                    url.Replace('/','\\');
+                    url = url.Replace('/','\\');
                     e.Cancel = true;
                     if (this.openDocument(url))
                     {

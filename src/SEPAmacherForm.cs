@@ -83,7 +83,7 @@ namespace SEPAmacher
 				startpage = "nutzungsbedingungen.html";
 
 			if (!System.IO.File.Exists(basePath+startpage))
-				basePath = System.Windows.Forms.Application.StartupPath + "..\\GUI\\";
+				basePath = System.Windows.Forms.Application.StartupPath + "\\..\\GUI\\";
  
 			if (!System.IO.File.Exists(basePath+startpage))
 				throw new Exception("Could not find application resources");
@@ -706,6 +706,14 @@ namespace SEPAmacher
 			SEPASettings.removeDefaultValue(int.Parse((string)index));
 			}
 	
+		/// <summary>
+		/// A value for a string in JSON: backslashes and double quotes escaped.
+		/// </summary>
+		internal static string jsonText(string value)
+		{
+			return (value ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"");
+		}
+
 		public string getDefaultApplicantList(object hint)
 		{
 			List<DefaultValue> fundList = SEPASettings.getDefaultValueByApplicantHint((string)hint);
@@ -714,7 +722,7 @@ namespace SEPAmacher
 			string sep = "";
 			foreach(DefaultValue entry  in fundList)
 			{
-				result += sep+"{ \"index\": \""+entry.index.ToString()+"\", \"applicant\": \"" + entry.Applicant + "\", \"bic\": \"" + entry.BIC + "\", \"iban\": \"" + entry.IBAN + "\", \"creditorID\": \""+ entry.CreditorID + "\"}";
+				result += sep+"{ \"index\": \""+entry.index.ToString()+"\", \"applicant\": \"" + jsonText(entry.Applicant) + "\", \"bic\": \"" + jsonText(entry.BIC) + "\", \"iban\": \"" + jsonText(entry.IBAN) + "\", \"creditorID\": \""+ jsonText(entry.CreditorID) + "\"}";
 				sep = ", ";
 			}
 			result += "]";
@@ -857,6 +865,14 @@ options +
 			}
 		}
 
+		/// <summary>
+		/// A value for a string between apostrophes in a script: backslashes and apostrophes escaped.
+		/// </summary>
+		private static string scriptText(string value)
+		{
+			return (value ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
+		}
+
 		private void updateInfoPage()
 		{
 			SEPASettings.ServerLoginResponse = SEPASettings.ServerLoginResponse.Replace("\\\"", "&quot;");
@@ -864,24 +880,24 @@ options +
 			// before eval
 
 			string evalString =
-				"info.InstalledVersion='" + SEPASettings.InstalledVersion + "';" +
-				"info.License='" + SEPASettings.getLicense().getFamiliarName() + "';" + 
-				"info.LicenseShortName='" + SEPASettings.getLicense().getShortName() + "';" + 
-				"info.LicensedBIC='" + SEPASettings.getLicense().LicensedBIC + "';" +
-				"info.LicenseDescription='" + SEPASettings.getLicense().getLicenseDescription() + "';" + 
+				"info.InstalledVersion='" + scriptText(SEPASettings.InstalledVersion) + "';" +
+				"info.License='" + scriptText(SEPASettings.getLicense().getFamiliarName()) + "';" + 
+				"info.LicenseShortName='" + scriptText(SEPASettings.getLicense().getShortName()) + "';" + 
+				"info.LicensedBIC='" + scriptText(SEPASettings.getLicense().LicensedBIC) + "';" +
+				"info.LicenseDescription='" + scriptText(SEPASettings.getLicense().getLicenseDescription()) + "';" + 
 				"info.Connected=" + (SEPASettings.ProcessedServerInfo ? "true" : "false" ) + ";" +
-				"info.ServerVersion='" + SEPASettings.serverVersion + "';" +
-				"info.Title='" + SEPASettings.Title + "';" +
-				"info.FirstName='" + SEPASettings.FirstName + "';" +
-				"info.LastName='" + SEPASettings.LastName + "';" +
-				"info.Institution='" + SEPASettings.Institution + "';" +
-				"info.AssociatedBIC='" + SEPASettings.AssociatedBIC + "';" +
-				"info.Email='" + SEPASettings.Email + "';" +
-				"info.Street='" + SEPASettings.Street + "';" +
-				"info.PLZ='" + SEPASettings.PLZ + "';" +
-				"info.City='" + SEPASettings.City + "';" +
+				"info.ServerVersion='" + scriptText(SEPASettings.serverVersion) + "';" +
+				"info.Title='" + scriptText(SEPASettings.Title) + "';" +
+				"info.FirstName='" + scriptText(SEPASettings.FirstName) + "';" +
+				"info.LastName='" + scriptText(SEPASettings.LastName) + "';" +
+				"info.Institution='" + scriptText(SEPASettings.Institution) + "';" +
+				"info.AssociatedBIC='" + scriptText(SEPASettings.AssociatedBIC) + "';" +
+				"info.Email='" + scriptText(SEPASettings.Email) + "';" +
+				"info.Street='" + scriptText(SEPASettings.Street) + "';" +
+				"info.PLZ='" + scriptText(SEPASettings.PLZ) + "';" +
+				"info.City='" + scriptText(SEPASettings.City) + "';" +
 				"info.LoggedIn=" + (SEPASettings.LoggedIn ? "true" : "false") + "; " +
-				( (SEPASettings.ServerLoginResponse.Length > 0) ? "var __srvresponse = JSON.parse('" + SEPASettings.ServerLoginResponse + "');" +
+				( (SEPASettings.ServerLoginResponse.Length > 0) ? "var __srvresponse = JSON.parse('" + scriptText(SEPASettings.ServerLoginResponse) + "');" +
 					"info.Licenses = __srvresponse.Licenses;" +
 					"info.RequestedLicenses = __srvresponse.RequestedLicenses;" : "") +
 				"info.InstitutionValidated=" + (SEPASettings.InstitutionValidated ? "true" : "false") + ";";
@@ -895,10 +911,10 @@ options +
 		{
 			object[] news = { SEPASettings.serverNews };
 			object[] data = {
-								"info.InstalledVersion='" + SEPASettings.InstalledVersion + "';" +
-								"info.License='" + SEPASettings.getLicense().getFamiliarName() + "';" +
+								"info.InstalledVersion='" + scriptText(SEPASettings.InstalledVersion) + "';" +
+								"info.License='" + scriptText(SEPASettings.getLicense().getFamiliarName()) + "';" +
 				"info.Connected=" + (SEPASettings.ProcessedServerInfo ? "true" : "false") + ";" +
-				"info.ServerVersion='" + SEPASettings.serverVersion + "';"
+				"info.ServerVersion='" + scriptText(SEPASettings.serverVersion) + "';"
 			};
 			wb.Document.InvokeScript("eval", data);
 			wb.Document.InvokeScript("initPage", news);
@@ -926,6 +942,7 @@ options +
 			HtmlElement elem2;
 
 			elem = wb.Document.GetElementById("Name");
+			elem.DetachEventHandler("onchange", new System.EventHandler(this.auftragNameChanged));
 			elem.AttachEventHandler("onchange", new System.EventHandler(this.auftragNameChanged));
 			elem.SetAttribute("value", doc.Name);
 			elem2 = elem.Parent.GetElementsByTagName("DIV")[0];
@@ -953,6 +970,7 @@ options +
 
 			elem = wb.Document.GetElementById("IBAN");
 			elem.SetAttribute("value",IBAN2007Identifier.DisplayFriendlyIBAN(doc.IBAN));
+			elem.DetachEventHandler("onchange", new System.EventHandler(this.auftragIBANChanged));
 			elem.AttachEventHandler("onchange", new System.EventHandler(this.auftragIBANChanged));
 			elem2 = elem.Parent.GetElementsByTagName("DIV")[0];
 			if (isValidIBANGerman)
@@ -1003,6 +1021,7 @@ options +
 
 			elem = wb.Document.GetElementById("BIC");
 			elem.SetAttribute("value",doc.BIC);
+			elem.DetachEventHandler("onchange", new System.EventHandler(this.auftragBICChanged));
 			elem.AttachEventHandler("onchange", new System.EventHandler(this.auftragBICChanged));
 			elem2 = elem.Parent.GetElementsByTagName("DIV")[0];
 			if (isValidBICGerman)
@@ -1041,6 +1060,7 @@ options +
 
 			elem = wb.Document.GetElementById("CreditorID");
 			elem.SetAttribute("value",doc.CreditorID);
+			elem.DetachEventHandler("onchange", new System.EventHandler(this.auftragCreditorIDChanged));
 			elem.AttachEventHandler("onchange", new System.EventHandler(this.auftragCreditorIDChanged));
 			elem2 = elem.Parent.GetElementsByTagName("DIV")[0];
 			if (doc.isValidCreditorID())
@@ -1181,8 +1201,8 @@ options +
 
 						if ((newStarter.FileMajorPart > curStarter.FileMajorPart)
 						|| ((newStarter.FileMajorPart == curStarter.FileMajorPart) && (newStarter.FileMinorPart > curStarter.FileMinorPart))
-						|| ((newStarter.FileMinorPart == curStarter.FileMinorPart) && (newStarter.FileBuildPart > curStarter.FileBuildPart))
-						|| ((newStarter.FileBuildPart == curStarter.FileBuildPart) && (newStarter.FilePrivatePart > curStarter.FilePrivatePart))) {
+						|| ((newStarter.FileMajorPart == curStarter.FileMajorPart) && (newStarter.FileMinorPart == curStarter.FileMinorPart) && (newStarter.FileBuildPart > curStarter.FileBuildPart))
+						|| ((newStarter.FileMajorPart == curStarter.FileMajorPart) && (newStarter.FileMinorPart == curStarter.FileMinorPart) && (newStarter.FileBuildPart == curStarter.FileBuildPart) && (newStarter.FilePrivatePart > curStarter.FilePrivatePart))) {
 							System.IO.File.Copy(updateStarterPath, SEPAmacher.SEPASettings.StarterInstallPath, true);
 						}
 					}
@@ -1306,7 +1326,7 @@ options +
 				if (filename.Contains("?"))
 				{
 					filename = filename.Substring(filename.IndexOf("?") + 1);
-					filename.Replace('/', '\\');
+					filename = filename.Replace('/', '\\');
 					e.Cancel = true; //cancel the current event
 					if (openDocument(filename))
 						wb.Navigate(new Uri(basePath + "auftraggeber.html"));

@@ -189,6 +189,11 @@ namespace SEPAmacher.Tests
             commands.doIt(doc, new CmdPrepareDelete(2));
             Assert.False(doc.getMitgliedAt(3).Enabled);
             Assert.True(doc.getMitgliedAt(2).Deleted);
+
+            // undo takes back the latest edit first
+            commands.undo();
+            Assert.False(doc.getMitgliedAt(2).Deleted);
+            Assert.False(doc.getMitgliedAt(3).Enabled);
         }
 
         [Fact]

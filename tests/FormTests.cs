@@ -154,6 +154,11 @@ namespace SEPAmacher.Tests
             Element("IBAN").SetAttribute("value", "1802057");
             Element("IBAN").RaiseEvent("onchange");
             Assert.Equal("DE02370501980001802057", form.doc.IBAN);
+
+            // after all these updates a change still fills the page once
+            int filled = Engine(form.wb).Scripts.Count(s => s.StartsWith("eval ('initAuftraggeber("));
+            Element("IBAN").RaiseEvent("onchange");
+            Assert.Equal(filled + 1, Engine(form.wb).Scripts.Count(s => s.StartsWith("eval ('initAuftraggeber(")));
         }
 
         [Fact]
@@ -371,8 +376,10 @@ namespace SEPAmacher.Tests
 
             Go("download.html");
             Assert.Equal("eval ('initPage(\"\")');", LastScript("initPage"));
+            SEPAmacherForm.SEPASettings.LastName = "D'Angelo";
             Go("info.html");
             Assert.Contains("info.License='SEPAmacher S';", LastScript("eval"));
+            Assert.Contains("info.LastName='D\\'Angelo';", LastScript("eval"));
             Assert.Equal("eval ('initInfo()');", LastScript("initInfo"));
 
             form.processServerResponse("<p>Neuigkeiten</p>", "2.0.0.0", "");

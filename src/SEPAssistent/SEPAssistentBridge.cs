@@ -39,8 +39,8 @@ namespace SEPAssistent
         {
         }
         /// <summary>
-        /// Builds a JSON array by string concatenation; values are inserted without escaping, so a
-        /// quote or backslash in any field ends up verbatim in the text. An empty list yields "[]".
+        /// Builds a JSON array by string concatenation, with the values escaped. An empty list
+        /// yields "[]".
         /// </summary>
         public String getDefaultApplicantList(Object hint)
         {
@@ -50,7 +50,7 @@ namespace SEPAssistent
             String separator = "";
             foreach (SEPAmacher.DefaultValue v in l)
             {
-                result += separator + "{ \"applicant\": \"" + v.Applicant + "\", \"bic\": \"" + v.BIC + "\", \"iban\": \"" + v.IBAN + "\", \"creditorID\": \"" + v.CreditorID + "\"}";
+                result += separator + "{ \"applicant\": \"" + SEPAmacher.SEPAmacherForm.jsonText(v.Applicant) + "\", \"bic\": \"" + SEPAmacher.SEPAmacherForm.jsonText(v.BIC) + "\", \"iban\": \"" + SEPAmacher.SEPAmacherForm.jsonText(v.IBAN) + "\", \"creditorID\": \"" + SEPAmacher.SEPAmacherForm.jsonText(v.CreditorID) + "\"}";
                 separator = ", ";
             }
             result += "]";
