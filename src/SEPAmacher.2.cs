@@ -59,7 +59,7 @@ namespace SEPAmacher
 				key2.SetValue("", "\"" + SEPASettings.StarterInstallPath + "\" \" %1\"", RegistryValueKind.String);
 				key2.Close();
 				key.Close();
-			} catch (UnauthorizedAccessException ex) { String dummy = ex.Message; }
+			} catch (UnauthorizedAccessException) { }
 			//
 			// Erforderlich für die Windows Form-Designerunterstützung
 			//
@@ -193,15 +193,15 @@ namespace SEPAmacher
                         throw new Exception("CLI: CSV konnte nicht importiert werden " + CSVImportPath);
                     }
 
-                    string SEPAImportPath = System.IO.Path.ChangeExtension(CSVImportPath, @"xml");
+                    string SEPAFilePath = System.IO.Path.ChangeExtension(CSVImportPath, @"xml");
 
                     doc.ausfuehrDatum = ausfuehrDatum;
                     doc.lastXMLDest = System.IO.Path.GetDirectoryName(CSVImportPath);
 
                     log.WriteLine(
-                        "<p>Schreibe SEPA-Datei " + SEPAImportPath + " mit Ausführungsdatum " + doc.ausfuehrDatum.ToShortDateString() + "</p>"
+                        "<p>Schreibe SEPA-Datei " + SEPAFilePath + " mit Ausführungsdatum " + doc.ausfuehrDatum.ToShortDateString() + "</p>"
                         );
-                    if (!doc.createSEPARecord(SEPAImportPath))
+                    if (!doc.createSEPARecord(SEPAFilePath))
                     {
                         log.WriteLine(
                             "<p>ABBRUCH - SEPA Datei konnte nicht gespeichert werden - keine Datensätze zu speichern!</p>"
@@ -674,11 +674,11 @@ namespace SEPAmacher
         }
 
 		public void showBackups(Object id) {
-            string shortPath = (String)id;
+            string idStr = (String)id;
             String backups = "";
-            BackupManager bus = new BackupManager(shortPath);
-            foreach ( DateTime d in bus.backups) {
-                backups = "<p style='text-align:center'><a class='action' onclick='window.external.loadBackup(\"" + shortPath + "\",\"" + bus.DT2FileName(d) + "\");'>" + d.ToString("dddd - dd.MM.yyyy - HH:mm:ss U\\hr") + "</a></p>" + backups;
+            BackupManager backupManager = new BackupManager(idStr);
+            foreach ( DateTime d in backupManager.backups) {
+                backups = "<p style='text-align:center'><a class='action' onclick='window.external.loadBackup(\"" + idStr + "\",\"" + backupManager.DT2FileName(d) + "\");'>" + d.ToString("dddd - dd.MM.yyyy - HH:mm:ss U\\hr") + "</a></p>" + backups;
             }
             if (backups.Length > 0)
             {
@@ -692,14 +692,14 @@ namespace SEPAmacher
 
         public void loadBackup(Object id, Object filename)
         {
-            string shortPath = (String)id;
+            string idStr = (String)id;
             string FileName = (String)filename;
-            BackupManager bus = new BackupManager(shortPath);
-            string longPath = SEPAmacher.SEPASettings.getRecentFileDocPathByID(shortPath);
+            BackupManager backupManager = new BackupManager(idStr);
+            string destPath = SEPAmacher.SEPASettings.getRecentFileDocPathByID(idStr);
             doc.saveIfDirty(false);
-            bus.restoreBackup(longPath, FileName);
+            backupManager.restoreBackup(destPath, FileName);
             this.doc = new SEPAmacherMainDocument(true);
-            if (this.openDocument(longPath))
+            if (this.openDocument(destPath))
             {
                 wb.Navigate(new Uri(SEPAmacher.basePath + @"auftraggeber.html"));
             }
@@ -723,8 +723,7 @@ namespace SEPAmacher
 			}
 			try {
 				recent.InnerHtml = inner;
-			} catch (System.Exception e) {
-                String s = e.Message;
+			} catch (System.Exception) {
 			}
 
             HtmlElementCollection cols = recent.GetElementsByTagName("span");
@@ -736,10 +735,10 @@ namespace SEPAmacher
 
         private void updatePage()
         {
-            HtmlElement footer = this.wb.Document.GetElementById("FOOTER");
-            if (footer != null)
+            HtmlElement elem = this.wb.Document.GetElementById("FOOTER");
+            if (elem != null)
             {
-                footer.InnerHtml = "<table width='100%'> " +
+                elem.InnerHtml = "<table width='100%'> " +
                     "<tr> " +
                     "<td>SEPAmacher " + Application.ProductVersion.ToString() + " <span id='RENDERENGINE'>(" + wb.Version + ")</span> by <a href='mailto:support@musterfirma.example'>E. Mustermann</a>, <a href='https://www.musterfirma.example' target='_blank'>Musterfirma.example</a></td>" +
                     "<td align='right'> Letzte Änderung: " + letzteAenderung + "</td>" +
@@ -750,41 +749,41 @@ namespace SEPAmacher
             bool opened = this.doc.docPath != null && this.doc.docPath != "";
             bool eula = SEPAmacher.SEPASettings.EULA;
 			if (!eula) {
-				footer = this.wb.Document.GetElementById("navVerfahren");
-				if (footer != null)
+				elem = this.wb.Document.GetElementById("navVerfahren");
+				if (elem != null)
 				{
-					footer.SetAttribute("href", "nutzungsbedingungen.html");
+					elem.SetAttribute("href", "nutzungsbedingungen.html");
 				}
-				footer = this.wb.Document.GetElementById("navAuftraggeber");
-				if (footer != null)
+				elem = this.wb.Document.GetElementById("navAuftraggeber");
+				if (elem != null)
 				{
-					footer.SetAttribute("href", "nutzungsbedingungen.html");
+					elem.SetAttribute("href", "nutzungsbedingungen.html");
 				}
-				footer = this.wb.Document.GetElementById("navTabelle");
-				if (footer != null)
+				elem = this.wb.Document.GetElementById("navTabelle");
+				if (elem != null)
 				{
-					footer.SetAttribute("href", "nutzungsbedingungen.html");
+					elem.SetAttribute("href", "nutzungsbedingungen.html");
 				}
-				footer = this.wb.Document.GetElementById("navSpeichern");
-				if (footer != null)
+				elem = this.wb.Document.GetElementById("navSpeichern");
+				if (elem != null)
 				{
-					footer.SetAttribute("href", "nutzungsbedingungen.html");
+					elem.SetAttribute("href", "nutzungsbedingungen.html");
 				}
 			} else if (!opened) {
-				footer = this.wb.Document.GetElementById("navAuftraggeber");
-				if (footer != null)
+				elem = this.wb.Document.GetElementById("navAuftraggeber");
+				if (elem != null)
 				{
-					footer.SetAttribute("href", "hinweisverfahren.html");
+					elem.SetAttribute("href", "hinweisverfahren.html");
 				}
-				footer = this.wb.Document.GetElementById("navTabelle");
-				if (footer != null)
+				elem = this.wb.Document.GetElementById("navTabelle");
+				if (elem != null)
 				{
-					footer.SetAttribute("href", "hinweisverfahren.html");
+					elem.SetAttribute("href", "hinweisverfahren.html");
 				}
-				footer = this.wb.Document.GetElementById("navSpeichern");
-				if (footer != null)
+				elem = this.wb.Document.GetElementById("navSpeichern");
+				if (elem != null)
 				{
-					footer.SetAttribute("href", "hinweisverfahren.html");
+					elem.SetAttribute("href", "hinweisverfahren.html");
 				}
 			}
         }
@@ -823,8 +822,7 @@ namespace SEPAmacher
 
         private void updateHilfePage()
         {
-            bool e = SEPAmacher.SEPASettings.EULA;
-            if (e)
+            if (SEPAmacher.SEPASettings.EULA)
             {
                 HtmlElement elem = this.wb.Document.GetElementById("NUTZUNGSBEDINGUNGEN");
                 if (elem != null) {

@@ -67,9 +67,8 @@ namespace SEPAmacher
 			regopen.SetValue("",@"""" + SEPAmacher.SEPASettings.StarterInstallPath + @""" "" %1""",RegistryValueKind.String);
 			regopen.Close();
 			reg.Close();
-			} catch( System.UnauthorizedAccessException ex )
+			} catch( System.UnauthorizedAccessException )
 			{
-				string errMessage = ex.Message;
 			}
 
 			InitializeComponent();
@@ -103,7 +102,7 @@ namespace SEPAmacher
 					string sepampath = args[0];
 					string csvpath = "";
 
-					DateTime pufaDatum = System.DateTime.Now;
+					DateTime ausfuehrDatum = System.DateTime.Now;
 
 					if (args.Length > 1)
 					{
@@ -111,14 +110,14 @@ namespace SEPAmacher
 						foreach (string arg in args)
 						{
 							string thisArg = arg.Trim();
-							bool parcek = false;
+							bool isDateArgument = false;
 							if ((thisArg.Length > 3) && (thisArg.Substring(0,4).ToLower() == "-pd:"))
 							{
-								pufaDatum = System.DateTime.Parse(thisArg.Substring(4));
-								parcek = true;
+								ausfuehrDatum = System.DateTime.Parse(thisArg.Substring(4));
+								isDateArgument = true;
 							}
 
-							if (!parcek)
+							if (!isDateArgument)
 							{
 								FileInfo finfo = new FileInfo(thisArg); 
 								if (finfo.Exists)
@@ -146,59 +145,59 @@ namespace SEPAmacher
 					{
 						run = false; 
 
-						TextWriter xml = new StreamWriter(new FileStream(Path.ChangeExtension(csvpath, "html"), FileMode.Create));
-						xml.WriteLine("<html><head><style>");
-						xml.WriteLine("html { font-family: Trebuchet MS,Arial,sans-serif;}");
-						xml.WriteLine("h1 { font-size:14pt; margin-bottom:0.2em; margin-top:1em;}");
-						xml.WriteLine(".log p { margin:0.2em; }");
-						xml.WriteLine("td, th { border: 1px solid rgb(50,50,50); text-align:left; padding: 0.1em 0.5em; }");
-						xml.WriteLine("td:first-child, th:first-child { text-align:right; }");
-						xml.WriteLine("th { background-color: rgb(100,100,100); color:rgb(220,220,220); }");
-						xml.WriteLine("tr:nth-child(odd)  { background-color: rgb(220,220,220); }");
-						xml.WriteLine("tr:nth-child(even) { background-color: rgb(250,250,250); }");
-						xml.WriteLine("table { border-collapse: collapse; }");
-						xml.WriteLine("table.sepa-head { border: 1px solid rgb(50,50,50); }");
-						xml.WriteLine("table.sepa-head td { border:none }");
-						xml.WriteLine("table.sepa-records td {}");
-						xml.WriteLine(".accordion { margin-left:1em; }");
-						xml.WriteLine(".log { font-family:Courier; display:block}");
-						xml.WriteLine("</style></head><body>");
-						xml.WriteLine("<h1>Batch-Verarbeitung</h1><div class='accordion log'>");
+						TextWriter log = new StreamWriter(new FileStream(Path.ChangeExtension(csvpath, "html"), FileMode.Create));
+						log.WriteLine("<html><head><style>");
+						log.WriteLine("html { font-family: Trebuchet MS,Arial,sans-serif;}");
+						log.WriteLine("h1 { font-size:14pt; margin-bottom:0.2em; margin-top:1em;}");
+						log.WriteLine(".log p { margin:0.2em; }");
+						log.WriteLine("td, th { border: 1px solid rgb(50,50,50); text-align:left; padding: 0.1em 0.5em; }");
+						log.WriteLine("td:first-child, th:first-child { text-align:right; }");
+						log.WriteLine("th { background-color: rgb(100,100,100); color:rgb(220,220,220); }");
+						log.WriteLine("tr:nth-child(odd)  { background-color: rgb(220,220,220); }");
+						log.WriteLine("tr:nth-child(even) { background-color: rgb(250,250,250); }");
+						log.WriteLine("table { border-collapse: collapse; }");
+						log.WriteLine("table.sepa-head { border: 1px solid rgb(50,50,50); }");
+						log.WriteLine("table.sepa-head td { border:none }");
+						log.WriteLine("table.sepa-records td {}");
+						log.WriteLine(".accordion { margin-left:1em; }");
+						log.WriteLine(".log { font-family:Courier; display:block}");
+						log.WriteLine("</style></head><body>");
+						log.WriteLine("<h1>Batch-Verarbeitung</h1><div class='accordion log'>");
 
 						try
 						{
-							xml.WriteLine("<p>Lade Verfahren: " + sepampath + "</p>");
+							log.WriteLine("<p>Lade Verfahren: " + sepampath + "</p>");
 							if (!openDocument(sepampath))
 							{
-								xml.WriteLine("<p>ABBRUCH - Verfahren konnte nicht geladen werden!</p>");
+								log.WriteLine("<p>ABBRUCH - Verfahren konnte nicht geladen werden!</p>");
 								throw new Exception("CLI: Verfahren konnte nicht geöffnet werden " + sepampath);
 							}
 
-							xml.WriteLine("<p>Importiere CSV-Datei: " + csvpath + "</p>");
+							log.WriteLine("<p>Importiere CSV-Datei: " + csvpath + "</p>");
 							
 							try
 							{
 								doc.importSource(excelImporter,csvpath, true);
 							} catch( Exception ex )
 							{
-								xml.WriteLine("<p>ABBRUCH - CSV konnte nicht importiert werden! (" + ex.Message + ")</p>");
+								log.WriteLine("<p>ABBRUCH - CSV konnte nicht importiert werden! (" + ex.Message + ")</p>");
 								throw new Exception("CLI: CSV konnte nicht importiert werden " + csvpath);
 							}
 							string xmlpath = Path.ChangeExtension(csvpath, "xml");
-							doc.ausfuehrDatum = pufaDatum;
+							doc.ausfuehrDatum = ausfuehrDatum;
 							doc.lastXMLDest = Path.GetDirectoryName(csvpath);
 
-							xml.WriteLine("<p>Schreibe SEPA-Datei " + xmlpath + " mit Ausführungsdatum " + doc.ausfuehrDatum.ToShortDateString() + "</p>");
+							log.WriteLine("<p>Schreibe SEPA-Datei " + xmlpath + " mit Ausführungsdatum " + doc.ausfuehrDatum.ToShortDateString() + "</p>");
 							if (!doc.createSEPARecord(xmlpath))
 							{
-								xml.WriteLine("<p>ABBRUCH - SEPA Datei konnte nicht gespeichert werden - keine Datensätze zu speichern!</p>");
-								xml.WriteLine("</div>");
+								log.WriteLine("<p>ABBRUCH - SEPA Datei konnte nicht gespeichert werden - keine Datensätze zu speichern!</p>");
+								log.WriteLine("</div>");
 							}
 							else
 							{
-								xml.WriteLine("<p>SEPA Datei wurde erfolgreich gespeichert</p>");
-								xml.WriteLine("</div>");
-								doc.SEPAFileList.Last().sammelAuftrag.writeLogFile(xml, doc.SEPAFileList.Last());
+								log.WriteLine("<p>SEPA Datei wurde erfolgreich gespeichert</p>");
+								log.WriteLine("</div>");
+								doc.SEPAFileList.Last().sammelAuftrag.writeLogFile(log, doc.SEPAFileList.Last());
 							}
 
 						} catch (Exception ex)
@@ -206,8 +205,8 @@ namespace SEPAmacher
 							MessageBox.Show(ex.Message, "Batchbearbeitung fehlgeschlagen");
 						} finally
 						{
-							xml.WriteLine("</body></html>");
-							xml.Close();
+							log.WriteLine("</body></html>");
+							log.Close();
 						}
 
 					} 
@@ -388,8 +387,8 @@ namespace SEPAmacher
 
 			try
 			{
-				DateTime pufaDatum = DateTime.Parse(datum);
-				doc.ausfuehrDatum = pufaDatum;
+				DateTime ausfuehrDatum = DateTime.Parse(datum);
+				doc.ausfuehrDatum = ausfuehrDatum;
 			} 
 			catch(Exception)
 			{
@@ -740,11 +739,11 @@ namespace SEPAmacher
 		{
 			string idStr = (string) id;
 			string options = "";
-			BackupManager bums = new BackupManager(idStr);
+			BackupManager backupManager = new BackupManager(idStr);
 
-			foreach (DateTime date in bums.backups )
+			foreach (DateTime date in backupManager.backups )
 			{
-				options = "<p style='text-align:center'><a class='action' onclick='window.external.loadBackup(\"" + idStr + "\",\"" + bums.DT2FileName(date) + "\");'>"+ date.ToString("dddd - dd.MM.yyyy - HH:mm:ss U\\hr") + "</a></p>" + options;
+				options = "<p style='text-align:center'><a class='action' onclick='window.external.loadBackup(\"" + idStr + "\",\"" + backupManager.DT2FileName(date) + "\");'>"+ date.ToString("dddd - dd.MM.yyyy - HH:mm:ss U\\hr") + "</a></p>" + options;
 			}
 			if (options.Length > 0)
 
@@ -765,12 +764,12 @@ options +
 			string idStr = (string) id;
 			string filenameStr = (string) filename;
 
-			BackupManager bums = new BackupManager(idStr);
+			BackupManager backupManager = new BackupManager(idStr);
 			string destPath = SEPASettings.getRecentFileDocPathByID(idStr);
 
 			doc.saveIfDirty(false);
 
-			bums.restoreBackup(destPath, filenameStr);
+			backupManager.restoreBackup(destPath, filenameStr);
 
 			doc = new SEPAmacherMainDocument(true);
 			if (openDocument(destPath))
@@ -796,9 +795,8 @@ options +
 			try
 			{
 				elem.InnerHtml = cat;
-			} catch( Exception ex)
+			} catch( Exception )
 			{
-				string exmess = ex.Message;
 			}
 
 			foreach (object kid in elem.GetElementsByTagName("span"))
@@ -1120,11 +1118,11 @@ options +
 		{
 			foreach (KeyValuePair<string, string> pair in selectors)
 			{
-				HtmlElement elem = (HtmlElement) this.wb.Document.CreateElement("OPTION");
+				HtmlElement elem = this.wb.Document.CreateElement("OPTION");
 				elem.SetAttribute("value", pair.Key);
 				if (pair.Key == selected)
 					elem.SetAttribute("selected", "selected");
-				elem.InnerText = (string)pair.Value;
+				elem.InnerText = pair.Value;
 
 				parent.AppendChild(elem);
 			}
