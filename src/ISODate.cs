@@ -16,8 +16,7 @@ namespace SEPAmacher
         //
         public void setNow()
         {
-            DateTime tmp = new DateTime(DateTime.Now.Ticks);
-            this.value = string.Format("{0:yyyy-MM-dd}", tmp);
+            this.value = string.Format("{0:yyyy-MM-dd}", DateTime.Now);
         }
 
 
@@ -174,12 +173,12 @@ namespace SEPAmacher
         public static implicit operator DateTime(ISODate id)
         {
             int iy = 0, im = 0, id_val = 0;
-            String[] ddd = id.value.Split(new char[] { '-' });
-            if (ddd.Length == 3)
+            String[] parts = id.value.Split(new char[] { '-' });
+            if (parts.Length == 3)
             {
-                iy = int.Parse(ddd[0]);
-                im = int.Parse(ddd[1]);
-                id_val = int.Parse(ddd[2]);
+                iy = int.Parse(parts[0]);
+                im = int.Parse(parts[1]);
+                id_val = int.Parse(parts[2]);
             }
 
             return new DateTime(iy, im, id_val);

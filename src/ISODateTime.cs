@@ -20,8 +20,7 @@ namespace SEPAmacher
         //
         public void setNow()
         {
-            DateTime tmp = new DateTime(DateTime.UtcNow.Ticks);
-            this.value = string.Format("{0:s}Z", tmp);
+            this.value = string.Format("{0:s}Z", DateTime.UtcNow);
         }
 
         public ISODateTime(DateTime dt) : base(string.Format("{0:s}Z", dt)) { }
@@ -43,37 +42,37 @@ namespace SEPAmacher
         public static implicit operator DateTime(ISODateTime id)
         {
             Int32 h = 0, m = 0, s = 0;
-            Int32 Day = 0, month = 0, year = 0;
+            Int32 day = 0, month = 0, year = 0;
 
-            String[] flds1 = id.value.Split(new char[] { 'T', 'Z'});
-            if (flds1.Length > 0)
+            String[] dateAndTime = id.value.Split(new char[] { 'T', 'Z'});
+            if (dateAndTime.Length > 0)
             {
-                String[] flds21 = flds1[0].Split(new char[] { '-'  });
-                if (flds21.Length > 0)
+                String[] dateParts = dateAndTime[0].Split(new char[] { '-'  });
+                if (dateParts.Length > 0)
                 {
-                    Int32.TryParse(flds21[0], out year);
-                    if (flds21.Length > 1)
+                    Int32.TryParse(dateParts[0], out year);
+                    if (dateParts.Length > 1)
                     {
-                        Int32.TryParse(flds21[1], out month);
-                        if (flds21.Length > 2)
+                        Int32.TryParse(dateParts[1], out month);
+                        if (dateParts.Length > 2)
                         {
-                            Int32.TryParse(flds21[2], out Day);
+                            Int32.TryParse(dateParts[2], out day);
                         }
                     }
                 }
 
-                if (flds1.Length > 1)
+                if (dateAndTime.Length > 1)
                 {
-                    String[] flds22 = flds1[1].Split(new char[] { ':'  });
-                    if (flds22.Length > 0)
+                    String[] timeParts = dateAndTime[1].Split(new char[] { ':'  });
+                    if (timeParts.Length > 0)
                     {
-                        Int32.TryParse(flds22[0], out h);
-                        if (flds22.Length > 1)
+                        Int32.TryParse(timeParts[0], out h);
+                        if (timeParts.Length > 1)
                         {
-                            Int32.TryParse(flds22[1], out m);
-                            if (flds22.Length > 2)
+                            Int32.TryParse(timeParts[1], out m);
+                            if (timeParts.Length > 2)
                             {
-                                Int32.TryParse(flds22[2], out s);
+                                Int32.TryParse(timeParts[2], out s);
                             }
                         }
                     }
@@ -83,7 +82,7 @@ namespace SEPAmacher
             DateTime retVal = DateTime.Now;
             try
             {
-                retVal = new DateTime(year, month, Day, h, m, s);
+                retVal = new DateTime(year, month, day, h, m, s);
             }
             catch(Exception)
             {

@@ -129,7 +129,7 @@ namespace SEPAmacher
         public ActiveOrHistoricCurrencyAndAmountSEPA(double val)
             : base()
         {
-            this.value = value = SEPAStringConverter.Double2String(val, "##########0.00");
+            this.value = SEPAStringConverter.Double2String(val, "##########0.00");
         }
 
 
@@ -162,7 +162,7 @@ namespace SEPAmacher
         public DecimalNumber(double val)
             : base()
         {
-            this.value = value = SEPAStringConverter.Double2String(val, "#################0.00###############");
+            this.value = SEPAStringConverter.Double2String(val, "#################0.00###############");
         }
 
 
@@ -201,7 +201,7 @@ namespace SEPAmacher
         public DecimalNumber2(double val)
             : base()
         {
-            this.value = value = SEPAStringConverter.Double2String(val, "#################0.00");
+            this.value = SEPAStringConverter.Double2String(val, "#################0.00");
         }
 
 
