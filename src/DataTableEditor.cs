@@ -128,9 +128,9 @@ namespace SEPAmacher
                 // ctrlSum is in cent. Example: 12345 is shown as 123.45 €, formatted with "0.00"
                 // under the current culture.
                 if (countValid == 1)
-                    html += "Den gültigen Eintrag mit einem Betrag von " + ((double)ctrlSum / (double)100).ToString("0.00") + " €. ";
+                    html += "Den gültigen Eintrag mit einem Betrag von " + ((double)ctrlSum / 100).ToString("0.00") + " €. ";
                 else if (countValid > 1)
-                    html += countValid.ToString() + " gültige Einträge mit einem Gesamtbetrag von " + ((double)ctrlSum / (double)100).ToString("0.00") + " €. ";
+                    html += countValid.ToString() + " gültige Einträge mit einem Gesamtbetrag von " + ((double)ctrlSum / 100).ToString("0.00") + " €. ";
                 html += "</span>";
             }
 
@@ -367,7 +367,7 @@ namespace SEPAmacher
                     b = int.Parse(record.Betrag);
                 }
                 catch (Exception) { }
-                String t = ((double)b / (double)100).ToString("0.00");
+                String t = ((double)b / 100).ToString("0.00");
 
                 Row = 
                     this.createSimpleTD(true, (index + 1).ToString()) +
@@ -402,7 +402,7 @@ namespace SEPAmacher
                     b = int.Parse(record.Betrag);
                 }
                 catch (Exception) { }
-                String t = ((double)b / (double)100).ToString("0.00");
+                String t = ((double)b / 100).ToString("0.00");
 
                 Row =
                     this.createSimpleTD(true, (index + 1).ToString()) +

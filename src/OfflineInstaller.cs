@@ -124,7 +124,7 @@ namespace SEPAmacher
                     FileInfo fi = new FileInfo(ois_zip_Path);
                     // Example: a 1000-byte zip gives 1000 + 21 + 1 = 1022, the distance from the
                     // trailer back to the marker's length byte.
-                    Int64 writtenBytes = fi.Length + (Int64)marker.Length + 1 ;
+                    Int64 writtenBytes = fi.Length + marker.Length + 1 ;
                     bw.Write(writtenBytes);
                 }
             }

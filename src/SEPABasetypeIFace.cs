@@ -155,10 +155,10 @@ namespace SEPAmacher
         if (iban[i] >= '0' && iban[i] <= '9')
           s += iban[i].ToString();
         else if (iban[i] >= 'A' && iban[i] <= 'Z')
-          s += ((int)(iban[i] - 'A') + 10).ToString();
+          s += (iban[i] - 'A' + 10).ToString();
       }
-      s += ((int)(ccode[0] - 'A') + 10).ToString();
-      s += ((int)(ccode[1] - 'A') + 10).ToString();
+      s += (ccode[0] - 'A' + 10).ToString();
+      s += (ccode[1] - 'A' + 10).ToString();
       s += "00";
 
 

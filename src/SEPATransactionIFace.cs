@@ -14,7 +14,7 @@ namespace SEPAmacher
     public PaymentIdentification()
     {
       // NOTPROVIDED is the default end-to-end reference when the caller gives none.
-      EndToEndIdentification = (RestrictedIdentificationSEPA1)"NOTPROVIDED";
+      EndToEndIdentification = "NOTPROVIDED";
     }
 
     [XmlElement("EndToEndId")]
@@ -86,7 +86,7 @@ namespace SEPAmacher
 
     public static implicit operator string(RemittanceInformation v)
     {
-      return (string)v.Unstructured;
+      return v.Unstructured;
     }
   }
 
@@ -125,10 +125,10 @@ namespace SEPAmacher
         if (v[i] >= '0' && v[i] <= '9')
           s += v[i].ToString();
         else if (v[i] >= 'A' && v[i] <= 'Z')
-          s += ((int)(v[i] - 'A') + 10).ToString();
+          s += (v[i] - 'A' + 10).ToString();
       }
-      s += ((int)(ccode[0] - 'A') + 10).ToString();
-      s += ((int)(ccode[1] - 'A') + 10).ToString();
+      s += (ccode[0] - 'A' + 10).ToString();
+      s += (ccode[1] - 'A' + 10).ToString();
       s += "00";
 
       // Reduced digit by digit, so a long identifier does not exceed the range of decimal.
