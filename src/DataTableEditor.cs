@@ -360,15 +360,6 @@ namespace SEPAmacher
             String Row;
             if (record != null)
             {
-                // A Betrag that does not parse leaves b at 0.
-                int b = 0;
-                try
-                {
-                    b = int.Parse(record.Betrag);
-                }
-                catch (Exception) { }
-                String t = ((double)b / 100).ToString("0.00");
-
                 Row = 
                     this.createSimpleTD(true, (index + 1).ToString()) +
                     this.createTD(record.isValidName(), "NAME", record.Name, 27, false, record.getNameInfoString()) +
@@ -396,14 +387,6 @@ namespace SEPAmacher
             String Row;
             if (record != null)
             {
-                int b = 0;
-                try
-                {
-                    b = int.Parse(record.Betrag);
-                }
-                catch (Exception) { }
-                String t = ((double)b / 100).ToString("0.00");
-
                 Row =
                     this.createSimpleTD(true, (index + 1).ToString()) +
                     this.createTD(record.isValidName(), "NAME", record.Name, 27, false, record.getNameInfoString()) +
@@ -706,7 +689,6 @@ namespace SEPAmacher
                     break;
                 case "BIC":
                     md.BIC = BICIdentifier.Validate(value.Trim());
-                    BICIdentifier bic = new BICIdentifier(md.BIC);
 
                     if (!BLZChecker.ExistsBIC(md.BIC))
                     {

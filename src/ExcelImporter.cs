@@ -32,9 +32,8 @@ namespace SEPAmacher
                 Type type = Type.GetTypeFromCLSID(guid);
                 app = (Excel.Application)Activator.CreateInstance(type);
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                String str = ex.Message;
             }
             if (app != null)
             {
@@ -135,9 +134,8 @@ namespace SEPAmacher
             {
                 ((_Workbook)book).SaveAs(intName, XlFileFormat.xlCSV, "", "", false, false, XlSaveAsAccessMode.xlNoChange, XlSaveConflictResolution.xlUserResolution, false, "", "", false);
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                String str = ex.Message;
                 ok = false;
             }
 
@@ -150,9 +148,8 @@ namespace SEPAmacher
                 {
                     ((_Workbook)book).SaveAs(intName, XlFileFormat.xlCSV, "", "", false, false, XlSaveAsAccessMode.xlShared, XlSaveConflictResolution.xlUserResolution, false, "", "", false);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
-                    String str = ex.Message;
                     ok = false;
                 }
             }

@@ -30,9 +30,8 @@ namespace SEPAmacher
                 xmls.Serialize(fileStrm, this);
                 fileStrm.Close();
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                String str = e.Message;
             }
         }
     }

@@ -82,11 +82,10 @@ namespace SEPAmacher
                     pageSetupKey.SetValue(setting.Key, setting.Value);
                 }
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // The exception is dropped on purpose, so a registry problem never blocks
                 // printing.
-                exc.ToString();
             }
             finally
             {

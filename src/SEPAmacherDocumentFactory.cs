@@ -42,7 +42,6 @@ namespace SEPAmacher
                 }
                 catch (Exception ex)
                 {
-                    var exmesg = ex.Message;
                     MessageBox.Show(ex.Message);
                 }
                 // History parts are read only when the main part was deserialized, since they are
@@ -85,7 +84,6 @@ namespace SEPAmacher
                         }
                         catch (Exception ex)
                         {
-                            var exmesg = ex.Message;
                             MessageBox.Show(ex.Message);
                         }
                     }
@@ -144,7 +142,6 @@ namespace SEPAmacher
             }
             catch (Exception ex)
             {
-                var exmesg = ex.Message;
                 MessageBox.Show(ex.Message);
                 return false;
             }
@@ -227,7 +224,6 @@ namespace SEPAmacher
             }
             catch (Exception ex)
             {
-                var exmesg = ex.Message;
                 MessageBox.Show(ex.Message);
                 sepadoc = null;
             }

@@ -206,9 +206,8 @@ namespace DTAus
                 // field is XmlIgnore.
                 doc = (DTAUSDocument1)s.Deserialize(xmlReader);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                String s = e.Message;
                 doc = null;
             }
             finally
