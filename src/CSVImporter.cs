@@ -25,12 +25,12 @@ namespace SEPAmacher
             {
                 return -1;
             }
-            int iuqcount = 0;
+            int quoteCount = 0;
             foreach (char c in curLine)
-                if (c == '"') iuqcount++;
+                if (c == '"') quoteCount++;
             // Quotes count as field delimiters only when they are balanced on the line. A line
             // with an odd count is scanned as unquoted.
-            bool bquotes = iuqcount > 0 && (iuqcount % 2) == 0;
+            bool bquotes = quoteCount > 0 && (quoteCount % 2) == 0;
             int semis = 0;
             int commas = 0;
             int tabs = 0;
@@ -98,7 +98,7 @@ namespace SEPAmacher
         /// </summary>
         public bool isAnsiCodePage ()
         {
-            int ansiSpecialInUTF8 = 0;
+            int umlautsReadAsAnsi = 0;
             using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (StreamReader file = new StreamReader(fs, Encoding.GetEncoding(1250)))
@@ -118,7 +118,7 @@ namespace SEPAmacher
                                 case 'ö':
                                 case 'ü':
                                     {
-                                        ansiSpecialInUTF8++;
+                                        umlautsReadAsAnsi++;
                                         break;
                                     }
                             }
@@ -127,7 +127,7 @@ namespace SEPAmacher
                     file.Close();
                 }
             }
-            int ansiSpecialInAnsi = 0;
+            int umlautsReadAsUTF8 = 0;
             using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (StreamReader file = new StreamReader(fs))
@@ -146,7 +146,7 @@ namespace SEPAmacher
                                 case 'ö':
                                 case 'ü':
                                     {
-                                        ansiSpecialInAnsi++;
+                                        umlautsReadAsUTF8++;
                                         break;
                                     }
                             }
@@ -155,7 +155,7 @@ namespace SEPAmacher
                     file.Close();
                 }
             }
-            return ansiSpecialInUTF8 > ansiSpecialInAnsi;
+            return umlautsReadAsAnsi > umlautsReadAsUTF8;
         }
     }
 }

@@ -152,22 +152,22 @@ namespace SEPAmacher
             int i = 0;
 
             // correct display page
-            int tmpdp = this.displayPage;
+            int page = this.displayPage;
             int rowsPerPage = 50;
             // maxPage is the ceiling of filteredDataCount / 50, so 0 entries give 0 pages, 50 give
             // 1 and 51 give 2. Page indices run from 0 to maxPage - 1.
             int maxPage = (this.filteredDataCount + rowsPerPage - 1) / rowsPerPage;
 
             // A stale page index is clamped to the last page (page 0 when there is no data).
-            if (tmpdp > maxPage - 1)
-                tmpdp = Math.Max(maxPage - 1, 0);
+            if (page > maxPage - 1)
+                page = Math.Max(maxPage - 1, 0);
 
             // evaluate number of pages needed
             if (rowsPerPage * (maxPage) < this.filteredDataCount)
                 ++maxPage;
 
             // calculate displayed data
-            int firstDataIndex = tmpdp * rowsPerPage;
+            int firstDataIndex = page * rowsPerPage;
             int lastDataIndex = firstDataIndex + rowsPerPage;
 
             // Create buttonrow
@@ -188,7 +188,7 @@ namespace SEPAmacher
                 html += "<div>";
                 for (i = 0; i < maxPage; ++i)
                 {
-                    String actpage = i != tmpdp ? "" : "pagenract";
+                    String actpage = i != page ? "" : "pagenract";
                     html += "<button class='pagenr " + actpage + "' name=\"PAGENR\" value=\"" + i.ToString() + "\">" + (i + 1).ToString() + "</button>";
                 }
                 html += "</div>";
@@ -777,9 +777,9 @@ namespace SEPAmacher
             {
                 String html = this.getTableRow(this.doc.getMitgliedsCount(), this.doc.getMitgliedsCount()).Replace("'", "\"");  
 
-                HtmlElement tr2 = this.table.Document.CreateElement("div");
-                tr2.InnerHtml = "<table>" + html + "</table>";
-                HtmlElement newtr = tr2.FirstChild.FirstChild.FirstChild;
+                HtmlElement div = this.table.Document.CreateElement("div");
+                div.InnerHtml = "<table>" + html + "</table>";
+                HtmlElement newtr = div.FirstChild.FirstChild.FirstChild;
                 tr.Parent.AppendChild(newtr);
                 SEPAmacherForm.formSEPAmacher.wb.Document.InvokeScript("updateLastRowEventHandler");
             }

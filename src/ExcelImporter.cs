@@ -9,18 +9,18 @@ namespace SEPAmacher
 {
     /// <summary>
     /// Converts spreadsheets to CSV through the installed Excel via COM; temporary files are
-    /// tracked in tfc for later deletion.
+    /// tracked in tempFiles for later deletion.
     /// </summary>
     public class ExcelImporter
     {
         private Boolean excelAvailable;
-        private List<String> tfc;
+        private List<String> tempFiles;
         private String temppath;
 
         public ExcelImporter(String TempPath)
         {
             temppath = TempPath;
-            tfc = new List<string>();
+            tempFiles = new List<string>();
             Excel.Application app = null;
             // Exceldll versucht einen normalen Start und stürzt sonst ab
             // daher nutze ich ein direktes CreateInstance
@@ -53,7 +53,7 @@ namespace SEPAmacher
         }
         public void deleteTempCSVFiles()
         {
-            foreach (String file in tfc)
+            foreach (String file in tempFiles)
             {
                 FileInfo fi = new FileInfo(file);
                 if (fi.Exists)
@@ -128,7 +128,7 @@ namespace SEPAmacher
             }
 
             String intName = generateUniqueTempFileName();
-            tfc.Add(intName);
+            tempFiles.Add(intName);
             bool ok = true;
             try
             {
@@ -183,7 +183,7 @@ namespace SEPAmacher
                 }
             }
             String convName = generateUniqueTempFileName();
-            tfc.Add(convName);
+            tempFiles.Add(convName);
             using (FileStream sourceFileStream = new FileStream(intName, FileMode.Open))
             {
                 using (FileStream destFileStream = new FileStream(convName, FileMode.Create))
@@ -194,8 +194,8 @@ namespace SEPAmacher
                     while ((b = sourceFileStream.ReadByte()) >= 0)
                     {
                         byte[] ba = new byte[] { (byte)b };
-                        byte[] rer = Encoding.Convert(Encoding.Default, Encoding.UTF8, ba);
-                        destFileStream.Write(rer, 0, rer.Length);
+                        byte[] converted = Encoding.Convert(Encoding.Default, Encoding.UTF8, ba);
+                        destFileStream.Write(converted, 0, converted.Length);
                     }
                 }
             }

@@ -369,19 +369,19 @@ namespace SEPAmacher
         public static Boolean justContainsDigits(string text)
         {
             string valids = "0123456789";
-            Boolean bInvalid = false;
+            Boolean bValid = false;
 
             foreach (char c in text)
             {
-                bInvalid = false;
+                bValid = false;
                 foreach (char valid in valids)
                     if (valid == c)
                     {
-                        bInvalid = true;
+                        bValid = true;
                         break; //a valid char is found
                     }
 
-                if (!bInvalid)
+                if (!bValid)
                     return false; //here one char is invalid
             } // foreach (char c in text)
 

@@ -13,7 +13,7 @@ namespace SEPAmacher
         /// </summary>
         private bool ooAvailable = false; //vorerst wird der Importer nicht benutzt
 
-        private System.Collections.Generic.List<string> tfc = new System.Collections.Generic.List<string>();
+        private System.Collections.Generic.List<string> tempFiles = new System.Collections.Generic.List<string>();
 
         
         /// <summary>
@@ -42,7 +42,7 @@ namespace SEPAmacher
 
         public void deleteTempCSVFiles()
         {
-            foreach (string filename in tfc)
+            foreach (string filename in tempFiles)
             {
                 FileInfo fiCSV = new FileInfo(filename);
                 if (fiCSV.Exists)

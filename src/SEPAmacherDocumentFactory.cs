@@ -104,21 +104,21 @@ namespace SEPAmacher
                 // replaces the document only once it is written completely; the PartExists check
                 // below then never finds a part.
                 System.IO.File.Delete(path + ".tmp");
-                Uri partUriSignal = PackUriHelper.CreatePartUri(new Uri(PackageMainPath, UriKind.Relative));
+                Uri mainPartUri = PackUriHelper.CreatePartUri(new Uri(PackageMainPath, UriKind.Relative));
                 using (Package package = Package.Open(path + ".tmp", System.IO.FileMode.OpenOrCreate))
                 {
-                    if (package.PartExists(partUriSignal))
+                    if (package.PartExists(mainPartUri))
                     {
-                        package.DeletePart(partUriSignal);
+                        package.DeletePart(mainPartUri);
                     }
                     //Create the new main part
-                    PackagePart packagePartSignal1 = package.CreatePart(partUriSignal, System.Net.Mime.MediaTypeNames.Text.Xml, CompressionOption.SuperFast);
+                    PackagePart mainPart = package.CreatePart(mainPartUri, System.Net.Mime.MediaTypeNames.Text.Xml, CompressionOption.SuperFast);
                     //Serialize the stream to disk
-                    XmlSerializer xmlSerializerClip = new XmlSerializer(doc.GetType());
-                    xmlSerializerClip.Serialize(packagePartSignal1.GetStream(), doc);
+                    XmlSerializer xmlPartSerializer = new XmlSerializer(doc.GetType());
+                    xmlPartSerializer.Serialize(mainPart.GetStream(), doc);
                    
                     //Relationship Main
-                    package.CreateRelationship(packagePartSignal1.Uri, TargetMode.Internal, SEPAMRelationshipType);
+                    package.CreateRelationship(mainPart.Uri, TargetMode.Internal, SEPAMRelationshipType);
                     // History table
                     for (int k = 0; k < doc.SEPAFileList.Count; k++)
                     {
@@ -134,7 +134,7 @@ namespace SEPAmacher
                         // The target is relative to the main part in "content", so "../history"
                         // points to the history part created just above; the relationship type
                         // must match the one readDoc filters on.
-                        packagePartSignal1.CreateRelationship(new Uri(@"../history/" + documentPartName, UriKind.Relative), TargetMode.Internal, SEPAHistoryRelationshipType);
+                        mainPart.CreateRelationship(new Uri(@"../history/" + documentPartName, UriKind.Relative), TargetMode.Internal, SEPAHistoryRelationshipType);
                     }
                 }
                 System.IO.File.Delete(path);
