@@ -1715,16 +1715,16 @@ options +
 
 		public void createOfflineInstaller()
 		{
-			OfflineInstallerSettings offSets = new OfflineInstallerSettings();
+			OfflineInstallerSettings config = new OfflineInstallerSettings();
 
-			offSets.Cookie = SEPASettings.Cookie;
-			offSets.LicenseString = SEPASettings.LicenseString;
-			offSets.Institution = SEPASettings.Institution;
-			offSets.InstitutionValidated = SEPASettings.InstitutionValidated;			
-			offSets.AssociatedBIC = SEPASettings.AssociatedBIC;
+			config.Cookie = SEPASettings.Cookie;
+			config.LicenseString = SEPASettings.LicenseString;
+			config.Institution = SEPASettings.Institution;
+			config.InstitutionValidated = SEPASettings.InstitutionValidated;			
+			config.AssociatedBIC = SEPASettings.AssociatedBIC;
 
-			OfflineInstaller offInst = new OfflineInstaller();
-			string fileName = offInst.CreateOnDesktop(offSets, Application.ProductVersion.ToString());
+			OfflineInstaller installer = new OfflineInstaller();
+			string fileName = installer.CreateOnDesktop(config, Application.ProductVersion.ToString());
 
 			object[] eval = { fileName };
 			wb.Document.InvokeScript("onCreatedOfflineInstaller", eval);
